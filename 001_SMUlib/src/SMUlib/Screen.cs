@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace SMUlib
+{
+    public class Screen
+    {
+    }
+}

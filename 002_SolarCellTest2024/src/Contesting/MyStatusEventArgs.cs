@@ -1,0 +1,8 @@
+namespace telvoTro.Globals
+{
+    public class MyStatusEventArgs
+    {
+        public string Status { get; set; } = "";
+        public MyStatusEventArgs() { }
+    }
+}

@@ -1,0 +1,677 @@
+using System;
+using telvoTro.Globals;
+using telvoTro.ViewModels;
+using System.Windows;
+
+namespace telvoTro.Models
+{
+    public class SMU4CH : SMU8CH, ISMU
+    {
+        public SMU4CH()
+        {
+            taltezo = this;
+            this.NewStatusAvailable += this.OnStatusChanged;
+        }
+
+        public void SetMaxPosVoltLimit(double maxPosVoltLimit)
+        {
+            if (!Declarations.IsDemoMode)
+            {
+                int intVoltage = (int)(Math.Abs(maxPosVoltLimit) * Math.Pow(2, 11));
+                byte[] intVoltBytes = BitConverter.GetBytes(intVoltage);
+                byte[] message = new byte[6] { 0x66, 0x0A, intVoltBytes[1], intVoltBytes[0], 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+            }
+        }
+        public void SetMinNegVoltLimit(double minNegVoltLimit)
+        {
+            if (!Declarations.IsDemoMode)
+            {
+                int intVoltage = (int)(Math.Abs(minNegVoltLimit) * Math.Pow(2, 11));
+                byte[] intVoltBytes = BitConverter.GetBytes(intVoltage);
+                byte[] message = new byte[6] { 0x66, 0x0B, intVoltBytes[1], intVoltBytes[0], 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+            }
+        }
+        public void SetMaxPosCurrLimit(double maxPosCurrLimit)
+        {
+            if (!Declarations.IsDemoMode)
+            {
+                int intCurrent = (int)(Math.Abs(maxPosCurrLimit) * Math.Pow(2, 6));
+                byte[] intCurrBytes = BitConverter.GetBytes(intCurrent);
+                byte[] message = new byte[6] { 0x66, 0x0D, intCurrBytes[1], intCurrBytes[0], 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+
+            }
+        }
+        public void SetMinNegCurrLimit(double minNegCurrLimit)
+        {
+            if (!Declarations.IsDemoMode)
+            {
+                int intCurrent = (int)(Math.Abs(minNegCurrLimit) * Math.Pow(2, 6));
+                byte[] intCurrBytes = BitConverter.GetBytes(intCurrent);
+                byte[] message = new byte[6] { 0x66, 0x0E, intCurrBytes[1], intCurrBytes[0], 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+            }
+        }
+        public void SetHWLimits()
+        {
+            if (!Declarations.IsDemoMode)
+            {
+                byte[] message = new byte[6] { 0x66, 0x17, 0x00, 0x00, 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+            }
+        }
+        public Point GetMinMaxWorkingVoltage()
+        {
+            if (!Declarations.IsDemoMode)
+            {
+                byte[] message = new byte[6] { 0x66, 0x0C, 0x00, 0x00, 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+                int maxVoltageInt = BitConverter.ToInt32(new byte[] { retMsg[4], retMsg[3], 0, 0 }, 0);
+                int minVoltageInt = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], 0, 0 }, 0);
+                double maxVoltage = CalcDblFromQint(minVoltageInt, 11);
+                double minVoltage = CalcDblFromQint(maxVoltageInt, 11);
+                Point r = new Point(maxVoltage, minVoltage);
+                return r;
+            }
+            else
+                return new Point(0, 0);
+        }
+        public Point GetMinMaxWorkingCurrent()
+        {
+            if (!Declarations.IsDemoMode)
+            {
+                byte[] message = new byte[6] { 0x66, 0x0F, 0x00, 0x00, 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+                int maxVoltageInt = BitConverter.ToInt32(new byte[] { retMsg[4], retMsg[3], 0, 0 }, 0);
+                int minVoltageInt = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], 0, 0 }, 0);
+                double maxVoltage = CalcDblFromQint(minVoltageInt, 6);
+                double minVoltage = CalcDblFromQint(maxVoltageInt, 6);
+                Point r = new Point(maxVoltage, minVoltage);
+                return r;
+            }
+            else
+                return new Point(0, 0);
+        }
+        public void SetMPPvMin(double MPP_Vmin, Channel ch)
+        {
+            if (!Declarations.IsDemoMode)
+            {
+                int DAC = (int)((MPP_Vmin - ch.CalibrationParameters.DACinter) / ch.CalibrationParameters.DACslope);
+                if (VoltHardwareScale[ch.ChannelIndexInSMU] == 1)
+                    DAC = (int)((MPP_Vmin - ch.CalibrationParameters.DAC4inter) / ch.CalibrationParameters.DAC4slope);
+                if (DAC < 0)
+                    DAC = 0;
+                if (DAC > 16383)
+                    DAC = 16383;
+                byte[] DACbytes = BitConverter.GetBytes(DAC);
+                byte[] message = new byte[6] { 0x66, 0x30, DACbytes[1], DACbytes[0], 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+            }
+        }
+        public void SetMPPvMax(double MPP_Vmax, Channel ch)
+        {
+            if (!Declarations.IsDemoMode)
+            {
+                int DAC = (int)((MPP_Vmax - ch.CalibrationParameters.DACinter) / ch.CalibrationParameters.DACslope);
+                if (VoltHardwareScale[ch.ChannelIndexInSMU] == 1)
+                    DAC = (int)((MPP_Vmax - ch.CalibrationParameters.DAC4inter) / ch.CalibrationParameters.DAC4slope);
+                if (DAC < 0)
+                    DAC = 0;
+                if (DAC > 16383)
+                    DAC = 16383;
+                byte[] DACbytes = BitConverter.GetBytes(DAC);
+                byte[] message = new byte[6] { 0x66, 0x31, DACbytes[1], DACbytes[0], 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+            }
+        }
+
+        public void GetHardwareScales()
+        {
+            if (!Declarations.IsDemoMode)
+            {
+                byte[] message = new byte[6] { 0x66, 0x4d, 0x00, 0x00, 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+                int VoltScale = BitConverter.ToInt32(new byte[] { retMsg[3], 0, 0, 0 }, 0);
+                int CurrScale = BitConverter.ToInt32(new byte[] { retMsg[4], 0, 0, 0 }, 0);
+                if (VoltScale == 20)
+                    VoltHardwareScale[activeUnit] = 0;
+                else
+                    VoltHardwareScale[activeUnit] = 1;
+                if (CurrScale == 1)
+                    CurrentHardwareScale[activeUnit] = 0;
+                else if (CurrScale == 2)
+                    CurrentHardwareScale[activeUnit] = 1;
+                else if (CurrScale == 3)
+                    CurrentHardwareScale[activeUnit] = 2;
+            }
+        }
+
+        public void SetVoltage(double Voltage, Channel ch)
+        {
+            if (!Declarations.IsDemoMode)
+            {
+                int DAC = (int)((Voltage - ch.CalibrationParameters.DACinter) / ch.CalibrationParameters.DACslope);
+                if (VoltHardwareScale[activeUnit] == 1)
+                    DAC = (int)((Voltage - ch.CalibrationParameters.DAC4inter) / ch.CalibrationParameters.DAC4slope);
+                if (DAC < 0)
+                    DAC = 0;
+                if (DAC > 16383)
+                    DAC = 16383;
+                byte[] DACbytes = BitConverter.GetBytes(DAC);
+                byte[] message = new byte[6] { 0x66, 0x2B, DACbytes[1], DACbytes[0], 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+            }
+        }
+        public void SetVoltageSync(double Voltage)
+        {
+            if (!Declarations.IsDemoMode)
+            {
+                int DAC = 0;
+                if (Voltage >= 0)
+                {
+                    DAC = (int)(Voltage * Math.Pow(2, 10));
+                    if (VoltHardwareScale[activeUnit] == 1)
+                        DAC = (int)(Voltage * Math.Pow(2, 12));
+                }
+                else
+                {
+                    DAC = (int)((Voltage * Math.Pow(2, 10)) + Math.Pow(2, 16));
+                    if (VoltHardwareScale[activeUnit] == 1)
+                        DAC = (int)((Voltage * Math.Pow(2, 12)) + Math.Pow(2, 16));
+                }
+                byte[] DACbytes = BitConverter.GetBytes(DAC);
+                byte[] message = new byte[6] { 0x66, 0x2A, DACbytes[1], DACbytes[0], 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+            }
+        }
+        public Point GetVoltageAndCurrent(Channel ch)
+        {
+            if (!Declarations.IsDemoMode)
+            {
+                byte[] message = new byte[6] { 0x66, 0x2C, 0x00, 0x00, 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+                int vpgaIndex = ch.ivParameters.vpgaIndex;
+                int cpgaIndex = ch.ivParameters.cpgaIndex;
+                int vpgaFactor = (int)Math.Pow(2, Convert.ToDouble(vpgaIndex));
+                int cpgaFactor = (int)Math.Pow(2, Convert.ToDouble(cpgaIndex));
+                double volt = 0;
+                byte[] intvoltb = new byte[4];                
+                intvoltb[0] = retMsg[4];
+                intvoltb[1] = retMsg[3];
+                int intVoltage = BitConverter.ToInt32(new byte[] { intvoltb[0], intvoltb[1], 0, 0 }, 0);
+                System.Diagnostics.Debug.Print("iVolt: " + intVoltage);
+
+                if (intVoltage < Math.Pow(2, 15))
+                {
+                    volt = 0.0625E-3 * intVoltage / vpgaFactor;
+                }
+                else
+                {
+                    volt = (-(Math.Pow(2, 16)) + intVoltage) * 62.5 * 1E-6 / vpgaFactor;
+                }
+
+                double slope = ch.CalibrationParameters.Vslope[vpgaIndex];
+                if (VoltHardwareScale[activeUnit] == 1)
+                    slope = ch.CalibrationParameters.V4slope[vpgaIndex];
+                double inter = ch.CalibrationParameters.Vinter[vpgaIndex];
+                if (VoltHardwareScale[activeUnit] == 1)
+                    inter = ch.CalibrationParameters.V4inter[vpgaIndex];
+                double voltage = volt * slope + inter;
+                System.Diagnostics.Debug.Print("volt: " + voltage);
+
+                byte[] intcurrb = new byte[4];
+                intcurrb[0] = retMsg[6];
+                intcurrb[1] = retMsg[5];
+                double current = 0;
+                int intCurrent_ = BitConverter.ToInt32(new byte[] { intcurrb[0], intcurrb[1], 0, 0 }, 0);
+                if (intCurrent_ < Math.Pow(2, 15))
+                {
+                    current = 0.0625E-3 * intCurrent_ / cpgaFactor;
+                }
+                else
+                {
+                    current = (-(Math.Pow(2, 16)) + intCurrent_) * 62.5 * 1E-6 / cpgaFactor;
+                }
+                switch (CurrentHardwareScale[activeUnit])
+                {
+                    case 0:
+                        slope = ch.CalibrationParameters.Cslope[cpgaIndex];
+                        inter = ch.CalibrationParameters.Cinter[cpgaIndex];
+                        break;
+                    case 1:
+                        slope = ch.CalibrationParameters.C10slope[cpgaIndex];
+                        inter = ch.CalibrationParameters.C10inter[cpgaIndex];
+                        break;
+                    case 2:
+                        slope = ch.CalibrationParameters.C100slope[cpgaIndex];
+                        inter = ch.CalibrationParameters.C100inter[cpgaIndex];
+                        break;
+                    default:
+                        break;
+                }
+                double Current = current * slope + inter;
+                Point r = new Point(voltage, Current);
+                return r;
+            }
+            else
+                return new Point(0, 0);
+        }
+        public Point GetVoltageAndCurrentADC(int index, Channel ch)
+        {
+            if (!Declarations.IsDemoMode)
+            {
+                byte[] index_byte = BitConverter.GetBytes(index);
+                byte[] message = new byte[6] { 0x66, 0x28, index_byte[1], index_byte[0], 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+                int vpgaIndex = ch.ivParameters.vpgaIndex;
+                int cpgaIndex = ch.ivParameters.cpgaIndex;
+                int vpgaFactor = (int)Math.Pow(2, Convert.ToDouble(vpgaIndex));
+                int cpgaFactor = (int)Math.Pow(2, Convert.ToDouble(cpgaIndex));
+                double volt = 0;
+                byte[] intvoltb = new byte[4];
+                intvoltb[0] = retMsg[4];
+                intvoltb[1] = retMsg[3];
+                int intVoltage = BitConverter.ToInt32(new byte[] { intvoltb[0], intvoltb[1], 0, 0 }, 0);
+                System.Diagnostics.Debug.Print("iVolt: " + intVoltage);
+                if (intVoltage < Math.Pow(2, 15))
+                {
+                    volt = 0.0625E-3 * intVoltage / vpgaFactor;
+                }
+                else
+                {
+                    volt = (-(Math.Pow(2, 16)) + intVoltage) * 62.5 * 1E-6 / vpgaFactor;
+                }
+
+                double slope = ch.CalibrationParameters.Vslope[vpgaIndex];
+                if (VoltHardwareScale[activeUnit] == 1)
+                    slope = ch.CalibrationParameters.V4slope[vpgaIndex];
+                double inter = ch.CalibrationParameters.Vinter[vpgaIndex];
+                if (VoltHardwareScale[activeUnit] == 1)
+                    inter = ch.CalibrationParameters.V4inter[vpgaIndex];
+                double voltage = volt * slope + inter;
+                System.Diagnostics.Debug.Print("volt: " + voltage);
+
+                byte[] intcurrb = new byte[4];
+                intcurrb[0] = retMsg[6];
+                intcurrb[1] = retMsg[5];
+                double current = 0;
+                int intCurrent_ = BitConverter.ToInt32(new byte[] { intcurrb[0], intcurrb[1], 0, 0 }, 0);
+                if (intCurrent_ < Math.Pow(2, 15))
+                {
+                    current = 0.0625E-3 * intCurrent_ / cpgaFactor;
+                }
+                else
+                {
+                    current = (-(Math.Pow(2, 16)) + intCurrent_) * 62.5 * 1E-6 / cpgaFactor;
+                }
+                switch (CurrentHardwareScale[activeUnit])
+                {
+                    case 0:
+                        slope = ch.CalibrationParameters.Cslope[cpgaIndex];
+                        inter = ch.CalibrationParameters.Cinter[cpgaIndex];
+                        break;
+                    case 1:
+                        slope = ch.CalibrationParameters.C10slope[cpgaIndex];
+                        inter = ch.CalibrationParameters.C10inter[cpgaIndex];
+                        break;
+                    case 2:
+                        slope = ch.CalibrationParameters.C100slope[cpgaIndex];
+                        inter = ch.CalibrationParameters.C100inter[cpgaIndex];
+                        break;
+                    default:
+                        break;
+                }
+                double Current = current * slope + inter;
+                Point r = new Point(voltage, Current);
+                return r;
+            }
+            else
+                return new Point(0, 0);
+        }
+
+        public void GetCalibrationValues(Channel ch)
+        {
+            CalibrationParameters c = ch.CalibrationParameters;
+            c.UIDN = GetUIDN();
+            byte[] message;
+
+            message = new byte[6] { 0x66, 0x3E, 0x00, 0x00, 0x00, 0x34 };
+            SendMsg(message);
+            while (MsgHasBeenReceived == false)
+                System.Threading.Thread.Sleep(1);
+            c.qVmin = retMsg[3];
+            c.qVmax = retMsg[4];
+            c.qCmin = retMsg[5];
+            c.qCmax = retMsg[6];
+
+            message = new byte[6] { 0x66, 0x34, 0x00, 0x00, 0x00, 0x34 };
+            SendMsg(message);
+            while (MsgHasBeenReceived == false)
+                System.Threading.Thread.Sleep(1);
+            int intVmin = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+            c.Vmin = CalcDblFromQint(intVmin, c.qVmin);
+
+            message = new byte[6] { 0x66, 0x35, 0x00, 0x00, 0x00, 0x34 };
+            SendMsg(message);
+            while (MsgHasBeenReceived == false)
+                System.Threading.Thread.Sleep(1);
+            int intVmax = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+            c.Vmax = CalcDblFromQint(intVmax, c.qVmax);
+
+            message = new byte[6] { 0x66, 0x36, 0x00, 0x00, 0x00, 0x34 };
+            SendMsg(message);
+            while (MsgHasBeenReceived == false)
+                System.Threading.Thread.Sleep(1);
+            int intCmin = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+            c.Cmin = CalcDblFromQint(intCmin, c.qCmin);
+
+            message = new byte[6] { 0x66, 0x37, 0x00, 0x00, 0x00, 0x34 };
+            SendMsg(message);
+            while (MsgHasBeenReceived == false)
+                System.Threading.Thread.Sleep(1);
+            int intCmax = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+            c.Cmax = CalcDblFromQint(intCmax, c.qCmax);
+
+            message = new byte[6] { 0x66, 0x3F, 0x00, 0x00, 0x00, 0x34 };
+            SendMsg(message);
+            while (MsgHasBeenReceived == false)
+                System.Threading.Thread.Sleep(1);
+            c.qVslope[0] = (retMsg[3]);
+            c.qVslope[1] = (retMsg[4]);
+            c.qVslope[2] = (retMsg[5]);
+            c.qVslope[3] = (retMsg[6]);
+
+            message = new byte[6] { 0x66, 0x50, 0x00, 0x00, 0x00, 0x34 };
+            SendMsg(message);
+            while (MsgHasBeenReceived == false)
+                System.Threading.Thread.Sleep(1);
+            c.qV4slope[0] = (retMsg[3]);
+            c.qV4slope[1] = (retMsg[4]);
+            c.qV4slope[2] = (retMsg[5]);
+            c.qV4slope[3] = (retMsg[6]);
+
+            message = new byte[6] { 0x66, 0x41, 0x00, 0x00, 0x00, 0x34 };
+            SendMsg(message);
+            while (MsgHasBeenReceived == false)
+                System.Threading.Thread.Sleep(1);
+            c.qVinter[0] = (retMsg[3]);
+            c.qVinter[1] = (retMsg[4]);
+            c.qVinter[2] = (retMsg[5]);
+            c.qVinter[3] = (retMsg[6]);
+
+            message = new byte[6] { 0x66, 0x51, 0x00, 0x00, 0x00, 0x34 };
+            SendMsg(message);
+            while (MsgHasBeenReceived == false)
+                System.Threading.Thread.Sleep(1);
+            c.qV4inter[0] = (retMsg[3]);
+            c.qV4inter[1] = (retMsg[4]);
+            c.qV4inter[2] = (retMsg[5]);
+            c.qV4inter[3] = (retMsg[6]);
+
+            message = new byte[6] { 0x66, 0x40, 0x00, 0x00, 0x00, 0x34 };
+            SendMsg(message);
+            while (MsgHasBeenReceived == false)
+                System.Threading.Thread.Sleep(1);
+            c.qCslope[0] = (retMsg[3]);
+            c.qCslope[1] = (retMsg[4]);
+            c.qCslope[2] = (retMsg[5]);
+            c.qCslope[3] = (retMsg[6]);
+
+            message = new byte[6] { 0x66, 0x42, 0x00, 0x00, 0x00, 0x34 };
+            SendMsg(message);
+            while (MsgHasBeenReceived == false)
+                System.Threading.Thread.Sleep(1);
+            c.qCinter[0] = (retMsg[3]);
+            c.qCinter[1] = (retMsg[4]);
+            c.qCinter[2] = (retMsg[5]);
+            c.qCinter[3] = (retMsg[6]);
+
+            message = new byte[6] { 0x66, 0x54, 0x00, 0x00, 0x00, 0x34 };
+            SendMsg(message);
+            while (MsgHasBeenReceived == false)
+                System.Threading.Thread.Sleep(1);
+            c.qC10slope[0] = (retMsg[3]);
+            c.qC10slope[1] = (retMsg[4]);
+            c.qC10slope[2] = (retMsg[5]);
+            c.qC10slope[3] = (retMsg[6]);
+
+            message = new byte[6] { 0x66, 0x55, 0x00, 0x00, 0x00, 0x34 };
+            SendMsg(message);
+            while (MsgHasBeenReceived == false)
+                System.Threading.Thread.Sleep(1);
+            c.qC10inter[0] = (retMsg[3]);
+            c.qC10inter[1] = (retMsg[4]);
+            c.qC10inter[2] = (retMsg[5]);
+            c.qC10inter[3] = (retMsg[6]);
+
+            message = new byte[6] { 0x66, 0x58, 0x00, 0x00, 0x00, 0x34 };
+            SendMsg(message);
+            while (MsgHasBeenReceived == false)
+                System.Threading.Thread.Sleep(1);
+            c.qC100slope[0] = (retMsg[3]);
+            c.qC100slope[1] = (retMsg[4]);
+            c.qC100slope[2] = (retMsg[5]);
+            c.qC100slope[3] = (retMsg[6]);
+
+            message = new byte[6] { 0x66, 0x59, 0x00, 0x00, 0x00, 0x34 };
+            SendMsg(message);
+            while (MsgHasBeenReceived == false)
+                System.Threading.Thread.Sleep(1);
+            c.qC100inter[0] = (retMsg[3]);
+            c.qC100inter[1] = (retMsg[4]);
+            c.qC100inter[2] = (retMsg[5]);
+            c.qC100inter[3] = (retMsg[6]);
+
+            for (int i = 0; i < 4; ++i)
+            {
+                message = new byte[6] { 0x66, 0x43, 0x00, (byte)Math.Pow(2, i), 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+
+                message = new byte[6] { 0x66, 0x38, 0x00, 0x00, 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+                int intVslope = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+                c.Vslope[i] = CalcDblFromQint(intVslope, c.qVslope[i]);
+
+                message = new byte[6] { 0x66, 0x4E, 0x00, 0x00, 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+                int intV4slope = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+                c.V4slope[i] = CalcDblFromQint(intV4slope, c.qV4slope[i]);
+
+                message = new byte[6] { 0x66, 0x39, 0x00, 0x00, 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+                int intVinter = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+
+                c.Vinter[i] = CalcDblFromQint(intVinter, c.qVinter[i]);
+
+                message = new byte[6] { 0x66, 0x4F, 0x00, 0x00, 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+                int intV4inter = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+                c.V4inter[i] = CalcDblFromQint(intV4inter, c.qV4inter[i]);
+
+
+                message = new byte[6] { 0x66, 0x44, 0x00, (byte)Math.Pow(2, i), 0x00, 0x34 };
+                
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+
+                message = new byte[6] { 0x66, 0x3A, 0x00, 0x00, 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+                int intCslope = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+                c.Cslope[i] = CalcDblFromQint(intCslope, c.qCslope[i]);
+
+                message = new byte[6] { 0x66, 0x52, 0x00, 0x00, 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+                int intC10slope = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+                c.C10slope[i] = CalcDblFromQint(intC10slope, c.qC10slope[i]);
+
+                message = new byte[6] { 0x66, 0x56, 0x00, 0x00, 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+                int intC100slope = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+                c.C100slope[i] = CalcDblFromQint(intC100slope, c.qC100slope[i]);
+
+                message = new byte[6] { 0x66, 0x3B, 0x00, 0x00, 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+                int intCinter = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+                c.Cinter[i] = CalcDblFromQint(intCinter, c.qCinter[i]);
+
+                message = new byte[6] { 0x66, 0x53, 0x00, 0x00, 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+                int intC10inter = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+                c.C10inter[i] = CalcDblFromQint(intC10inter, c.qC10inter[i]);
+
+                message = new byte[6] { 0x66, 0x57, 0x00, 0x00, 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+                int intC100inter = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+                c.C100inter[i] = CalcDblFromQint(intC100inter, c.qC100inter[i]);
+            }
+
+            message = new byte[6] { 0x66, 0x43, 0x00, 0x01, 0x00, 0x34 };
+            SendMsg(message);
+            while (MsgHasBeenReceived == false)
+                System.Threading.Thread.Sleep(1);
+            message = new byte[6] { 0x66, 0x44, 0x00, 0x01, 0x00, 0x34 };
+            SendMsg(message);
+            while (MsgHasBeenReceived == false)
+                System.Threading.Thread.Sleep(1);
+
+            message = new byte[6] { 0x66, 0x5A, 0x00, 0x00, 0x00, 0x34 };
+            SendMsg(message);
+            while (MsgHasBeenReceived == false)
+                System.Threading.Thread.Sleep(1);
+            c.qDACslope = (retMsg[3]);
+            c.qDAC4slope = (retMsg[5]);
+
+            message = new byte[6] { 0x66, 0x5B, 0x00, 0x00, 0x00, 0x34 };
+            SendMsg(message);
+            while (MsgHasBeenReceived == false)
+                System.Threading.Thread.Sleep(1);
+            c.qDACinter = (retMsg[3]);
+            c.qDAC4inter = (retMsg[5]);
+
+            message = new byte[6] { 0x66, 0x47, 0x00, 0x00, 0x00, 0x34 };
+            SendMsg(message);
+            while (MsgHasBeenReceived == false)
+                System.Threading.Thread.Sleep(1);
+            int intDACslope = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+            c.DACslope = CalcDblFromQint(intDACslope, c.qDACslope);
+
+            message = new byte[6] { 0x66, 0x48, 0x00, 0x00, 0x00, 0x34 };
+            SendMsg(message);
+            while (MsgHasBeenReceived == false)
+                System.Threading.Thread.Sleep(1);
+            int intDACinter = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+            c.DACinter = CalcDblFromQint(intDACinter, c.qDACinter);
+
+            message = new byte[6] { 0x66, 0x4A, 0x00, 0x00, 0x00, 0x34 };
+            SendMsg(message);
+            while (MsgHasBeenReceived == false)
+                System.Threading.Thread.Sleep(1);
+            int intDAC4slope = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+            c.DAC4slope = CalcDblFromQint(intDAC4slope, c.qDAC4slope);
+
+            message = new byte[6] { 0x66, 0x4B, 0x00, 0x00, 0x00, 0x34 };
+            SendMsg(message);
+            while (MsgHasBeenReceived == false)
+                System.Threading.Thread.Sleep(1);
+            int intDAC4inter = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+            c.DAC4inter = CalcDblFromQint(intDAC4inter, c.qDAC4inter);
+        }
+        public void SetIVparametersForChannelOnScreen(int cellIndex, double PCE, double Voc, double Isc, double FF)
+        {
+            if (!Declarations.IsDemoMode)
+            {
+                if (activeUnit != 8)
+                    MessageBox.Show("wrong unit");
+                byte[] cellIndexbytes = BitConverter.GetBytes(0x68 + cellIndex);
+                ushort cPCE = (ushort)Math.Floor(PCE / 100 * 65536);
+                byte[] PCEbytes = BitConverter.GetBytes(cPCE);
+                byte[] message = new byte[7] { 0x90, 0x90, cellIndexbytes[0], PCEbytes[1], PCEbytes[0], 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+                byte[] VocIndexbytes = BitConverter.GetBytes(0x50 + cellIndex);
+                ushort cVoc = (ushort)Math.Floor(Voc * 2048);
+                byte[] Vocbytes = BitConverter.GetBytes(cVoc);
+                message = new byte[7] { 0x90, 0x90, VocIndexbytes[0], Vocbytes[1], Vocbytes[0], 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+                byte[] IscIndexbytes = BitConverter.GetBytes(0x58 + cellIndex);
+                ushort cIsc = (ushort)Math.Floor(Math.Abs(Isc) * 64);
+                byte[] Iscbytes = BitConverter.GetBytes(cIsc);
+                message = new byte[7] { 0x90, 0x90, IscIndexbytes[0], Iscbytes[1], Iscbytes[0], 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+                byte[] FFIndexbytes = BitConverter.GetBytes(0x60 + cellIndex);
+                ushort cFF = (ushort)Math.Floor(FF / 100 * 65536);
+                byte[] FFbytes = BitConverter.GetBytes(cFF);
+                message = new byte[7] { 0x90, 0x90, FFIndexbytes[0], FFbytes[1], FFbytes[0], 0x00, 0x34 };
+                SendMsg(message);
+                while (MsgHasBeenReceived == false)
+                    System.Threading.Thread.Sleep(1);
+            }
+        }
+        private int CalcIntFrom(double d, int q)
+        {
+            if (d >= 0)
+                return (int)(d * Math.Pow(2, q));
+            else
+                return (int)(Math.Pow(2, 16) + d * Math.Pow(2, q));
+        }
+
+    }
+}

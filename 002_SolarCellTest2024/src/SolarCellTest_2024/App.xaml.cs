@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace telvoTro
+{
+    public partial class App : Application
+    {
+    }
+}

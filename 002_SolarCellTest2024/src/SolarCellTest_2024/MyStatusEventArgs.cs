@@ -1,0 +1,9 @@
+using System;
+
+namespace telvoTro
+{
+    public class MyStatusEventArgs : EventArgs
+    {
+        public string Status { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace telvoTro.Views
+{
+    public partial class wnd_IVoverview : Window
+    {
+        public wnd_IVoverview()
+        {
+            InitializeComponent();
+        }
+    }
+}
