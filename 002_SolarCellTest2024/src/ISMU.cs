@@ -9,7 +9,7 @@ namespace telvoTro.Models
 {
     public interface ISMU
     {
-        EventHandler<MyStatusEventArgs> OnStatusAvailable { get; set; }
+        event EventHandler<MyStatusEventArgs> OnStatusAvailable;
         TaltezoInstrument taltezo { get; set; }
         int UIDN0 { get; set; }
         TempHumSensorVM tempHumSensor { get; set; }

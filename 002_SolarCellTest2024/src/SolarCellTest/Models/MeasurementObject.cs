@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.Windows;
 using static telvoTro.Models.MeasurementObject;
 using System.Windows.Ink;
-using System.Management.Instrumentation;
 
 
 

@@ -7,7 +7,6 @@ using telvoTro;
 using System.Threading;
 using System.CodeDom;
 using System.Windows.Media.Media3D;
-using static telvoTro.Models.Igor_waves;
 using telvoTro.Globals;
 
 namespace telvoTro.Models

@@ -2,16 +2,13 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using telvoTro.Globals;
 using telvoTro.Models;
-using telvoTro.Services;
 using telvoTro.Utilities;
-using telvoTro.Device_Classes.Spectroradiometers;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Reflection.Emit;
 using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows;
-using telvoTro.Device_Classes;
 using System.Security.Policy;
 
 namespace telvoTro.ViewModels

@@ -1,15 +1,10 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using telvoTro.Device_Classes;
-using telvoTro.Device_Classes.Sourcemeters;
-using telvoTro.Device_Classes.RefCells;
-using telvoTro.Device_Classes.Spectroradiometers;
 using telvoTro.GraphUtil;
 using System.Linq;
 using telvoTro.Globals;
 using telvoTro.Models;
 using telvoTro.Utilities;
-using telvoTro.Values;
 using telvoTro.Views;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
@@ -20,7 +15,6 @@ using System;
 using Ookii.Dialogs.Wpf;
 using System.Windows;
 using System.Windows.Input;
-using telvoTro.Services;
 
 namespace telvoTro.ViewModels
 {
