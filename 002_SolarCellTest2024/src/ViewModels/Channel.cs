@@ -24,7 +24,12 @@ namespace telvoTro.ViewModels
         public int ChannelIndexInSMU { get; set; } = 0;
         public int SMUindex { get; set; } = 0;
         public CalibrationParameters CalibrationParameters { get; set; } = new CalibrationParameters();
-        public SetupTimeStudyVM TimeStudyParameters { get; set; } = new SetupTimeStudyVM();
+        public SetupTimeStudyVM TimeStudyParameters
+        {
+            get => timeStudyParameters;
+            set => SetProperty(ref timeStudyParameters, value, nameof(TimeStudyParameters));
+        }
+        private SetupTimeStudyVM timeStudyParameters = new SetupTimeStudyVM();
         public MeasurementObject measurementObject { get; set; } = new MeasurementObject();
 
         public List<IVdata> IVdataList { get; set; } = new List<IVdata>();
