@@ -494,7 +494,7 @@ namespace telvoTro.Utilities
             {
                 int sIndex = int.Parse(sr.ReadLine());
                 dl.SMU = Declarations.SMUs[sIndex];
-                dl.Interval_min = int.Parse(sr.ReadLine());
+                dl.Interval_min = double.Parse(sr.ReadLine());
                 dl.PT100isActive = bool.Parse(sr.ReadLine());
                 dl.V10isActive = bool.Parse(sr.ReadLine());
                 dl.V5isActive = bool.Parse(sr.ReadLine());
@@ -539,7 +539,7 @@ namespace telvoTro.Utilities
                 ch.FullName = sr.ReadLine();
                 ch.SMUindex = int.Parse(sr.ReadLine());
                 ch.GroupIndex = sr.ReadLine();
-                ch.Area = int.Parse(sr.ReadLine());
+                ch.Area = double.Parse(sr.ReadLine());
                 ch.SelectedMeasurementIndex = int.Parse(sr.ReadLine());
                 ch.ivParameters.Vmin = double.Parse(sr.ReadLine());
                 ch.ivParameters.Vmax = double.Parse(sr.ReadLine());
@@ -579,7 +579,7 @@ namespace telvoTro.Utilities
             {
                 gp.ShortName = sr.ReadLine();
                 gp.SMUindex = int.Parse(sr.ReadLine());
-                gp.Area = int.Parse(sr.ReadLine());
+                gp.Area = double.Parse(sr.ReadLine());
                 gp.IsSameArea = bool.Parse(sr.ReadLine());
                 string str = sr.ReadLine();
                 string[] strVec = str.Split(',');

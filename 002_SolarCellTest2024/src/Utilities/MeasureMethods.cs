@@ -556,7 +556,7 @@ namespace telvoTro.Utilities
                 {
                     Point xy2 = ch.SMU.GetVoltageAndCurrentDemo(volt);
                     ADCindex++; //ADC index so keep track on stored datapoints in the SMU
-                    ivData[0].DataPoints.Add(xy2);
+                    ivData[g.Channels.Count - 1].DataPoints.Add(xy2);
 
                     if (cts.IsCancellationRequested)
                         break;
@@ -596,7 +596,7 @@ namespace telvoTro.Utilities
                 {
                     if (Declarations.IsDemoMode)
                     {
-                        Point xy3 = ivData[0].DataPoints[adcIndex];
+                        Point xy3 = ivData[g.Channels.Count - 1].DataPoints[adcIndex];
                         ivData[n].DataPoints.Add(xy3);
                     }
                     else
@@ -670,7 +670,7 @@ namespace telvoTro.Utilities
                 {
                     Point xy2 = ch.SMU.GetVoltageAndCurrentDemo(volt);
                     ADCindex++; //ADC index so keep track on stored datapoints in the SMU
-                    ivData[0].DataPoints.Add(xy2);
+                    ivData[g.Channels.Count - 1].DataPoints.Add(xy2);
 
                     if (cts.IsCancellationRequested)
                         break;
@@ -706,7 +706,7 @@ namespace telvoTro.Utilities
                 {
                     if (Declarations.IsDemoMode)
                     {
-                        Point xy3 = ivData[0].DataPoints[adcIndex];
+                        Point xy3 = ivData[g.Channels.Count - 1].DataPoints[adcIndex];
                         ivData[n].DataPoints.Add(xy3);
                     }
                     else
@@ -939,7 +939,7 @@ namespace telvoTro.Utilities
                 Point xy = ch.SMU.GetVoltageAndCurrent(ch);
 
                 if (Declarations.IsDemoMode)
-                    xy.Y = Declarations.LampPowerSettings.CalCellCurrent;
+                    xy.Y = -Declarations.LampPowerSettings.CalCellCurrent;
 
                 Declarations.LampPowerSettings.CalCellPower = (int)((-1000.0 * xy.Y / Declarations.LampPowerSettings.CalCellCurrent));
                 Declarations.LampPowerSettings.MeasuredLampPower = Declarations.LampPowerSettings.CalCellPower;
@@ -960,7 +960,7 @@ namespace telvoTro.Utilities
                 {
                     smu.SetActiveUnit(9);
                     Thread.Sleep(100);
-                    switch (lps.DataLoggerChannelIndex)
+                    switch (lps.DataLoggerChannelIndex % 4)
                     {
                         case 0:
                             lps.DataLoggerPower = smu.GetDataLoggerV10() * dc.A10V + dc.B10V;

@@ -540,6 +540,8 @@ namespace telvoTro.ViewModels
                 var bl = wnd.ShowDialog();
                 if (bl == true)
                 {
+                    ivParameters.vpgaIndex = dc.VoltageRangeIndex;
+                    ivParameters.cpgaIndex = dc.CurrentRangeIndex;
                     ivParameters.VoltageRange = dc.VoltageRangeIndex;
                     ivParameters.CurrentRange = dc.CurrentRangeIndex;
                     ivParameters.CurrentLimit8CH = dc.CurrentLimit;
