@@ -76,6 +76,7 @@ namespace SMUlib
 
                 PortName = portName,
             };
+            serialPort.DataReceived += new SerialDataReceivedEventHandler(MsgReceived);
         }
 
         public void SendMsg(byte[] msg)
