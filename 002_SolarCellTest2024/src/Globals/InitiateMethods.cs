@@ -67,6 +67,7 @@ namespace telvoTro.Globals
                         }
                         smu4.SetActiveUnit(0);
                         System.Threading.Thread.Sleep(100);
+                        smu4.UIDN0 = smu4.GetUIDN();
                         Declarations.SMUs.Add(smu4);
                         for (int k = 0; k < 4; k++)
                         {
@@ -106,6 +107,7 @@ namespace telvoTro.Globals
                         }
                         smu8.SetActiveUnit(0);
                         System.Threading.Thread.Sleep(100);
+                        smu8.UIDN0 = smu8.GetUIDN();
                         Declarations.SMUs.Add(smu8);
                         for (int j = 0; j < 8; j++)
                         {

@@ -1,9 +1,12 @@
 using telvoTro.Globals;
 using telvoTro.Models;
 using telvoTro.ViewModels;
+using System;
 using System.Collections.Generic;
 using System.Threading;
+using System.Windows;
 using System.Windows.Media;
+using System.Windows.Threading;
 using static telvoTro.Models.MeasurementObject;
 
 namespace telvoTro.Utilities
@@ -40,7 +43,7 @@ namespace telvoTro.Utilities
                 if (ch.SelectedMeasurementIndex == 2)
                 {
                     mo.measureMethod = new MeasureMethod(MeasureMethods.MeasureMPP);
-                    while (Declarations.MeasurementQueue.IsMeasuring) Thread.Sleep(1);
+                    while (Declarations.MeasurementQueue.IsMeasuring) { Thread.Sleep(1); Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { })); }
                     Declarations.MeasurementQueue.IsMeasuring = true;
                     MeasureMethods.SetupChannelSMUforIV(ch, ch.ivParameters, SMUmode.MPPT);
                     Declarations.MeasurementQueue.IsMeasuring = false;
@@ -70,7 +73,7 @@ namespace telvoTro.Utilities
                     if (group.MeasurementType == MeasurementType.MPP_TimeStudy)
                     {
                         group.measurementObject.measureMethod = new MeasureMethod(MeasureMethods.MeasureGroupMPP);
-                        while (Declarations.MeasurementQueue.IsMeasuring) Thread.Sleep(1);
+                        while (Declarations.MeasurementQueue.IsMeasuring) { Thread.Sleep(1); Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { })); }
                         Declarations.MeasurementQueue.IsMeasuring = true;
                         foreach (var ch in group.Channels)
                         {
@@ -129,7 +132,7 @@ namespace telvoTro.Utilities
             {
                 int indx = System.Convert.ToInt32(ch.GroupIndex);
                 Group grp = Declarations.Groups[indx - 1];
-                while (Declarations.MeasurementQueue.IsMeasuring) Thread.Sleep(10);
+                while (Declarations.MeasurementQueue.IsMeasuring) { Thread.Sleep(10); Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { })); }
                 grp.Channels.Remove(ch);
                 ch.GroupIndex = "-";
                 if (grp.Channels.Count == 0)

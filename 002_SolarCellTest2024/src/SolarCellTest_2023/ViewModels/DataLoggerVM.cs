@@ -75,7 +75,7 @@ namespace telvoTro.ViewModels
 
         public MeasurementObject measurementObject { get; set; } = new MeasurementObject() 
         { 
-            Interval_min = 1, IsRecurrent=true, 
+            Interval_min = 10, IsRecurrent=true, 
             measureMethod = new MeasurementObject.MeasureMethod(Utilities.MeasureMethods.MeasureDataLogger) 
         };
         public DataLoggerVM()

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Threading;
 
 namespace telvoTro.Utilities
 {
@@ -109,6 +110,7 @@ namespace telvoTro.Utilities
             g.BtnStartStopIsEnabled = false;
             g.GraphTypes = Globals.Declarations.GraphTypesExt;
 
+            g.OnIVparameterHasChanged(g, EventArgs.Empty);
             OnGroupAdded?.Invoke(g, null);
             MeasurementOwnerSelection.SelectMeasurementOwner(g);
         }
@@ -133,6 +135,7 @@ namespace telvoTro.Utilities
                             while (Globals.Declarations.MeasurementQueue.IsMeasuring)
                             {
                                 Thread.Sleep(10);
+                                Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
                             }
 
                             StartStopMeasurements.StopMeasurement(g);
@@ -165,6 +168,7 @@ namespace telvoTro.Utilities
                     var g = Globals.Declarations.Groups[i];
                     CreateGroupNames(g);
                     g.txtGroupName.Text = g.FullName;
+                    foreach (var ch in g.Channels) ch.GroupIndex = (i + 1).ToString();
 
                 }
 

@@ -35,7 +35,7 @@ namespace telvoTro.Models
         {
             "±5 V",
             "±2.5 V",
-            "±1.75 V",
+            "±1.25 V",
             "±0.625 V",
         };
         public List<string> CurrentRanges_8CH= new List<string>
