@@ -15,7 +15,7 @@ namespace telvoTro.Utilities
     public class MeasureMethods
     {
         public static EventHandler? IVpointAdded;
-        public static void SetupChannelSMUforIV(Channel ch, IVparameters ivParameters, SMUmode mode)
+        public static bool SetupChannelSMUforIV(Channel ch, IVparameters ivParameters, SMUmode mode)
         {
 
             MeasureLampPower(null);
@@ -48,7 +48,7 @@ namespace telvoTro.Utilities
                 if (volt > ch.CalibrationParameters.Vmax)
                 {
                     MessageBox.Show("OVER VOLTAGE on channel " + ch.ChannelIndexInSMU + " V=" + volt+"V", "Warning");
-                    return;
+                    return false;
                 }
                 else
                     smu.SetOutputON(ivParameters.Is4wire);
@@ -64,13 +64,14 @@ namespace telvoTro.Utilities
                 if (volt > ch.CalibrationParameters.Vmax)
                 {
                     MessageBox.Show("OVER VOLTAGE on channel " + ch.ChannelIndexInSMU + " V=" + volt + "V", "Warning");
-                    return;
+                    return false;
                 }
                 else
                     smu.SetOutputON(ivParameters.Is4wire);
             }
+            return true;
         }
-        public static void SetupChannelForMPPT(Channel ch)
+        public static bool SetupChannelForMPPT(Channel ch)
         {
             MeasureLampPower(null);
 
@@ -82,13 +83,14 @@ namespace telvoTro.Utilities
             if (volt > ch.CalibrationParameters.Vmax)
             {
                 MessageBox.Show("OVER VOLTAGE on channel " + ch.ChannelIndexInSMU + " V=" + volt + "V", "Warning");
-                return;
+                return false;
             }
             else
             {
                 ch.SMU.SetOutputON(ch.ivParameters.Is4wire);
                 Thread.Sleep(200);
             }
+            return true;
         }
 
         public static void SetupGroupForSyncIV(Group g)
@@ -226,7 +228,8 @@ namespace telvoTro.Utilities
 
                 Debug.Print("Measurement Started");
                 Channel ch = (Channel)measObj.owner;
-                SetupChannelSMUforIV(ch, ch.ivParameters, SMUmode.VFIX);
+                if (!SetupChannelSMUforIV(ch, ch.ivParameters, SMUmode.VFIX))
+                    return;
                 IVdata ivData = new()
                 {
                     DateOfMeasurement = DateTime.Now,
@@ -245,8 +248,8 @@ namespace telvoTro.Utilities
                 {
                     MeasureIVreverse(ch, measObj.CancellationSource);
                     Application.Current.Dispatcher.Invoke(ch.AfterReverseIVHasfinished);
-                    SetupChannelSMUforIV(ch, ch.ivParameters, SMUmode.VFIX);
-                    MeasureIVforward(ch, measObj.CancellationSource);
+                    if (SetupChannelSMUforIV(ch, ch.ivParameters, SMUmode.VFIX))
+                        MeasureIVforward(ch, measObj.CancellationSource);
                 }
 
                 SetActionsAfterIV(ch, measObj);
@@ -264,7 +267,8 @@ namespace telvoTro.Utilities
             foreach (Channel ch in grp.Channels)
             {
 
-                SetupChannelSMUforIV(ch, grp.ivParameters, SMUmode.VFIX);
+                if (!SetupChannelSMUforIV(ch, grp.ivParameters, SMUmode.VFIX))
+                    continue;
 
                 if (ch.ivParameters.DirectionIndex == 0)
                 {
@@ -278,8 +282,8 @@ namespace telvoTro.Utilities
                 {
                     MeasureIVreverse(ch, measObj.CancellationSource);
                     Application.Current.Dispatcher.Invoke(ch.AfterReverseIVHasfinished);
-                    SetupChannelSMUforIV(ch, grp.ivParameters, SMUmode.VFIX);
-                    MeasureIVforward(ch, measObj.CancellationSource);
+                    if (SetupChannelSMUforIV(ch, grp.ivParameters, SMUmode.VFIX))
+                        MeasureIVforward(ch, measObj.CancellationSource);
                 }
 
                 SetActionsAfterIV(ch, measObj);

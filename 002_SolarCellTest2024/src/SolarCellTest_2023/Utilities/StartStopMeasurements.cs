@@ -45,8 +45,9 @@ namespace telvoTro.Utilities
                     mo.measureMethod = new MeasureMethod(MeasureMethods.MeasureMPP);
                     while (Declarations.MeasurementQueue.IsMeasuring) { Thread.Sleep(1); Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { })); }
                     Declarations.MeasurementQueue.IsMeasuring = true;
-                    MeasureMethods.SetupChannelSMUforIV(ch, ch.ivParameters, SMUmode.MPPT);
+                    bool isSetUp = MeasureMethods.SetupChannelSMUforIV(ch, ch.ivParameters, SMUmode.MPPT);
                     Declarations.MeasurementQueue.IsMeasuring = false;
+                    if (!isSetUp) return;
                 }
             }
             Declarations.MeasurementQueue.EnqueueMeasurement(mo);
@@ -75,12 +76,14 @@ namespace telvoTro.Utilities
                         group.measurementObject.measureMethod = new MeasureMethod(MeasureMethods.MeasureGroupMPP);
                         while (Declarations.MeasurementQueue.IsMeasuring) { Thread.Sleep(1); Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { })); }
                         Declarations.MeasurementQueue.IsMeasuring = true;
+                        bool isSetUp = true;
                         foreach (var ch in group.Channels)
                         {
-                            MeasureMethods.SetupChannelSMUforIV(ch, group.ivParameters, SMUmode.MPPT);
-                            MeasureMethods.SetupChannelForMPPT(ch);
+                            isSetUp &= MeasureMethods.SetupChannelSMUforIV(ch, group.ivParameters, SMUmode.MPPT);
+                            isSetUp &= MeasureMethods.SetupChannelForMPPT(ch);
                         }
                         Declarations.MeasurementQueue.IsMeasuring = false;
+                        if (!isSetUp) return;
                     }
                     else
                     {

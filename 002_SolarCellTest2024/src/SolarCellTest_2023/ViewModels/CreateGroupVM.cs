@@ -139,7 +139,7 @@ namespace telvoTro.ViewModels
                     foreach(CheckBox cb in wp.Children)
                     {
                         Channel ch = (Channel)cb.Tag;
-                        if (ch.GroupIndex == "-") cb.IsEnabled = true;
+                        if (ch.GroupIndex == "-" && ch.BtnStartStopText != "Stop") cb.IsEnabled = true;
                     }
                 }
             }

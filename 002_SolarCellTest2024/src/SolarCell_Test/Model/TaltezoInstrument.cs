@@ -89,6 +89,8 @@ namespace telvoTro.Models
                 WriteTimeout = 500,
                 PortName = portName,
             };        
+            serialPort.DataReceived += MsgReceived;
+            serialPort.ErrorReceived += SerialPort_ErrorReceived;
         }
 
         #region communication

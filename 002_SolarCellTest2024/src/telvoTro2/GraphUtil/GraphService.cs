@@ -302,8 +302,8 @@ namespace telvoTro.GraphUtil
                         case GraphType.JvsV:
                         case GraphType.PvsV:
                         case GraphType.logIvsV:
-                            Declarations.graph.xAxis.SetScale(minXlocal, maxXlocal);
-                            Declarations.graph.yAxis.SetScale(minYlocal - 0.1 * (maxYlocal - minYlocal), maxYlocal + 0.1 * (maxYlocal - minYlocal));
+                            Declarations.graph.xAxis.SetScale(minX, maxX);
+                            Declarations.graph.yAxis.SetScale(minY - 0.1 * (maxY - minY), maxY + 0.1 * (maxY - minY));
                             break;
                         case GraphType.PCEvsTime:
                         case GraphType.VocVsTime:
@@ -312,10 +312,10 @@ namespace telvoTro.GraphUtil
                         case GraphType.FFvsTime:
                         case GraphType.MPPVvsTime:
                         case GraphType.MPPIvsTime:
-                            Declarations.graph.xAxis.SetScale(0, (int)(maxXlocal / 5.0) * 5 + 5);
+                            Declarations.graph.xAxis.SetScale(0, (int)(maxX / 5.0) * 5 + 5);
 
-                            if (minYlocal < 0) Declarations.graph.yAxis.SetScale(minYlocal + 0.1 * minYlocal, 0);
-                            else Declarations.graph.yAxis.SetScale(0, maxYlocal + 0.1 * maxYlocal);
+                            if (minY < 0) Declarations.graph.yAxis.SetScale(minY + 0.1 * minY, 0);
+                            else Declarations.graph.yAxis.SetScale(0, maxY + 0.1 * maxY);
                             break;
                     }
                 }

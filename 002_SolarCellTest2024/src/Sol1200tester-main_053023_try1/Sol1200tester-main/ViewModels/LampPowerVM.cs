@@ -198,11 +198,14 @@ namespace telvoTro.ViewModels
         public int getSMUindexFrom(int dataloggerChannelIndex)
         {
             int SMUindex = 0;
+            int dataloggerCount = 0;
             for (int smu = 0; smu < Declarations.SMUs.Count; smu++)
             {
                 if (Declarations.SMUs[smu].HasDatalogger)
                 {
-                    SMUindex = dataloggerChannelIndex / 4;
+                    if (dataloggerCount == dataloggerChannelIndex / 4)
+                        SMUindex = smu;
+                    dataloggerCount++;
                 }
             }
             return SMUindex;
