@@ -50,7 +50,7 @@ namespace telvoTro
 
             Declarations.LampPowerSettings.setDataLoggerChannels();
             lampPowCntrl.DataContext = Declarations.LampPowerSettings;
-            rBoxTempHumSHT31.DataContext = Declarations.STH31;
+            rBoxTempHumSHT31.DataContext = Declarations.SHT31;
 
             Thread.Sleep(300);
             MeasurementOwnerSelection.SelectMeasurementOwner(Declarations.Channels[0]);

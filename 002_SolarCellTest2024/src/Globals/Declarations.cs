@@ -23,7 +23,7 @@ namespace telvoTro.Globals
         public static List<Channel> Channels = new List<Channel>();
         public static List<Group> Groups = new List<Group>();
         public static LampPowerVM LampPowerSettings = new LampPowerVM();
-        public static STH31vm STH31 = new STH31vm();
+        public static SHT31vm SHT31 = new SHT31vm();
 
         public static List<DataLoggerVM> DataLoggers = new List<DataLoggerVM>();
         public static List<TempHumSensorVM> TempHumSensors = new List<TempHumSensorVM>();

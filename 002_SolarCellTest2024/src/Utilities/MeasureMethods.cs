@@ -993,8 +993,8 @@ namespace telvoTro.Utilities
             smu.SetActiveUnit(8);
             Thread.Sleep(100);
             Point p = smu.GetTempHumFromSHT31Sensor();
-            Declarations.STH31.StrTempFromSHT31 = p.X.ToString("f1").Replace(",", ".");
-            Declarations.STH31.StrHumFromSHT31 = p.Y.ToString("f1").Replace(",", ".");
+            Declarations.SHT31.StrTempFromSHT31 = p.X.ToString("f1").Replace(",", ".");
+            Declarations.SHT31.StrHumFromSHT31 = p.Y.ToString("f1").Replace(",", ".");
             smu.SetActiveUnit(0);
             Thread.Sleep(100);
         }

@@ -2,7 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace telvoTro.ViewModels
 {
-    public class STH31vm : ObservableObject
+    public class SHT31vm : ObservableObject
     {
         private string strTempFromSHT31 = "-";
         public string StrTempFromSHT31
