@@ -11,7 +11,7 @@ namespace telvoTro
         {
             if (IsReady)
             {
-                if (vm.GraphDataContext != (object)vm)
+                if (vm.GraphDataContext != vm)
                 {
                     IMeasurementOwner owner = (IMeasurementOwner)vm.GraphDataContext;
                     if (owner.GetType() == typeof(ViewModels.Channel))

@@ -25,7 +25,7 @@ namespace SMUlib
             {
                 int val = (int)(Math.Abs(maxPosVoltLimit) * Math.Pow(2, 11));
                 byte[] conv = BitConverter.GetBytes(val);
-                byte[] msg = new byte[] { 0x66, 0x0a, conv[1], conv[0], 0x00, (byte)0x34 };
+                byte[] msg = new byte[] { 0x66, 0x0a, conv[1], conv[0], 0x00, 0x34 };
                 SendMsg(msg);
                 while (!MsgHasBeenReceived)
                 {
@@ -40,7 +40,7 @@ namespace SMUlib
             {
                 int val = (int)(Math.Abs(minNegVoltLimit) * Math.Pow(2, 11));
                 byte[] conv = BitConverter.GetBytes(val);
-                byte[] msg = new byte[] { 0x66, 0x0b, conv[1], conv[0], 0x00, (byte)0x34 };
+                byte[] msg = new byte[] { 0x66, 0x0b, conv[1], conv[0], 0x00, 0x34 };
                 SendMsg(msg);
                 while (!MsgHasBeenReceived)
                 {
@@ -55,7 +55,7 @@ namespace SMUlib
             {
                 int val = (int)(Math.Abs(maxPosCurrLimit) * Math.Pow(2, 6));
                 byte[] conv = BitConverter.GetBytes(val);
-                byte[] msg = new byte[] { 0x66, 0x0d, conv[1], conv[0], 0x00, (byte)0x34 };
+                byte[] msg = new byte[] { 0x66, 0x0d, conv[1], conv[0], 0x00, 0x34 };
                 SendMsg(msg);
                 while (!MsgHasBeenReceived)
                 {
@@ -70,7 +70,7 @@ namespace SMUlib
             {
                 int val = (int)(Math.Abs(minNegCurrLimit) * Math.Pow(2, 6));
                 byte[] conv = BitConverter.GetBytes(val);
-                byte[] msg = new byte[] { 0x66, 0x0e, conv[1], conv[0], 0x00, (byte)0x34 };
+                byte[] msg = new byte[] { 0x66, 0x0e, conv[1], conv[0], 0x00, 0x34 };
                 SendMsg(msg);
                 while (!MsgHasBeenReceived)
                 {
@@ -83,7 +83,7 @@ namespace SMUlib
         {
             if (!IsDemoMode)
             {
-                byte[] msg = new byte[] { 0x66, 0x17, 0x00, 0x00, 0x00, (byte)0x34 };
+                byte[] msg = new byte[] { 0x66, 0x17, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(msg);
                 while (!MsgHasBeenReceived)
                 {
@@ -96,7 +96,7 @@ namespace SMUlib
         {
             if (!IsDemoMode)
             {
-                byte[] msg = new byte[] { 0x66, 0x0c, 0x00, 0x00, 0x00, (byte)0x34 };
+                byte[] msg = new byte[] { 0x66, 0x0c, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(msg);
                 while (!MsgHasBeenReceived)
                 {
@@ -116,7 +116,7 @@ namespace SMUlib
         {
             if (!IsDemoMode)
             {
-                byte[] msg = new byte[] { 0x66, 0x0f, 0x00, 0x00, 0x00, (byte)0x34 };
+                byte[] msg = new byte[] { 0x66, 0x0f, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(msg);
                 while (!MsgHasBeenReceived)
                 {
@@ -136,7 +136,7 @@ namespace SMUlib
         {
             if (!IsDemoMode)
             {
-                byte[] msg = new byte[] { 0x66, 0x4D, 0x00, 0x00, 0x00, (byte)0x34 };
+                byte[] msg = new byte[] { 0x66, 0x4D, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(msg);
                 while (!MsgHasBeenReceived)
                 {
@@ -161,7 +161,7 @@ namespace SMUlib
                 if (val < 0) val = 0;
                 if (val > 0x3FFF) val = 0x3FFF;
                 byte[] conv = BitConverter.GetBytes(val);
-                byte[] msg = new byte[] { 0x66, 0x2b, conv[1], conv[0], 0x00, (byte)0x34 };
+                byte[] msg = new byte[] { 0x66, 0x2b, conv[1], conv[0], 0x00, 0x34 };
                 SendMsg(msg);
                 while (!MsgHasBeenReceived)
                 {
@@ -174,7 +174,7 @@ namespace SMUlib
         {
             if (!IsDemoMode)
             {
-                byte[] msg = new byte[] { 0x66, 0x2c, 0x00, 0x00, 0x00, (byte)0x34 };
+                byte[] msg = new byte[] { 0x66, 0x2c, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(msg);
                 while (!MsgHasBeenReceived)
                 {
@@ -240,7 +240,7 @@ namespace SMUlib
             CalibrationParameters chns = ch.CalibrationParameters;
             chns.UIDN = GetUIDN();
 
-            byte[] msg = new byte[] { 0x66, 0x3e, 0x00, 0x00, 0x00, (byte)0x34 };
+            byte[] msg = new byte[] { 0x66, 0x3e, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {
@@ -251,7 +251,7 @@ namespace SMUlib
             chns.qCmin = retMsg[5];
             chns.qCmax = retMsg[6];
             
-            msg = new byte[] { 0x66, 0x34, 0x00, 0x00, 0x00, (byte)0x34 };
+            msg = new byte[] { 0x66, 0x34, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {
@@ -260,7 +260,7 @@ namespace SMUlib
             int qInt = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
             chns.Vmin = CalcDblFromQint(qInt, chns.qVmin);
 
-            msg = new byte[] { 0x66, 0x35, 0x00, 0x00, 0x00, (byte)0x34 };
+            msg = new byte[] { 0x66, 0x35, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {
@@ -269,7 +269,7 @@ namespace SMUlib
             qInt = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
             chns.Vmax = CalcDblFromQint(qInt, chns.qVmax);
 
-            msg = new byte[] { 0x66, 0x36, 0x00, 0x00, 0x00, (byte)0x34 };
+            msg = new byte[] { 0x66, 0x36, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {
@@ -278,7 +278,7 @@ namespace SMUlib
             qInt = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
             chns.Cmin = CalcDblFromQint(qInt, chns.qCmin);
 
-            msg = new byte[] { 0x66, 0x37, 0x00, 0x00, 0x00, (byte)0x34 };
+            msg = new byte[] { 0x66, 0x37, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {
@@ -287,7 +287,7 @@ namespace SMUlib
             qInt = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
             chns.Cmax = CalcDblFromQint(qInt, chns.qCmax);
 
-            msg = new byte[] { 0x66, 0x3f, 0x00, 0x00, 0x00, (byte)0x34 };
+            msg = new byte[] { 0x66, 0x3f, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {            
@@ -299,7 +299,7 @@ namespace SMUlib
             chns.qVslope[2] = retMsg[5];
             chns.qVslope[3] = retMsg[6];
 
-            msg = new byte[] { 0x66, 0x50, 0x00, 0x00, 0x00, (byte)0x34 };
+            msg = new byte[] { 0x66, 0x50, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {
@@ -310,7 +310,7 @@ namespace SMUlib
             chns.qV4slope[2] = retMsg[5];
             chns.qV4slope[3] = retMsg[6];
 
-            msg = new byte[] { 0x66, 0x41, 0x00, 0x00, 0x00, (byte)0x34 };
+            msg = new byte[] { 0x66, 0x41, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {
@@ -321,7 +321,7 @@ namespace SMUlib
             chns.qVinter[2] = retMsg[5];
             chns.qVinter[3] = retMsg[6];
 
-            msg = new byte[] { 0x66, 0x51, 0x00, 0x00, 0x00, (byte)0x34 };
+            msg = new byte[] { 0x66, 0x51, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {
@@ -332,7 +332,7 @@ namespace SMUlib
             chns.qV4inter[2] = retMsg[5];
             chns.qV4inter[3] = retMsg[6];
 
-            msg = new byte[] { 0x66, 0x40, 0x00, 0x00, 0x00, (byte)0x34 };
+            msg = new byte[] { 0x66, 0x40, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {
@@ -343,7 +343,7 @@ namespace SMUlib
             chns.qCslope[2] = retMsg[5];
             chns.qCslope[3] = retMsg[6];
 
-            msg = new byte[] { 0x66, 0x42, 0x00, 0x00, 0x00, (byte)0x34 };
+            msg = new byte[] { 0x66, 0x42, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {
@@ -354,7 +354,7 @@ namespace SMUlib
             chns.qCinter[2] = retMsg[5];
             chns.qCinter[3] = retMsg[6];
 
-            msg = new byte[] { 0x66, 0x54, 0x00, 0x00, 0x00, (byte)0x34 };
+            msg = new byte[] { 0x66, 0x54, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {
@@ -365,7 +365,7 @@ namespace SMUlib
             chns.qC10slope[2] = retMsg[5];
             chns.qC10slope[3] = retMsg[6];
 
-            msg = new byte[] { 0x66, 0x55, 0x00, 0x00, 0x00, (byte)0x34 };
+            msg = new byte[] { 0x66, 0x55, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {
@@ -376,7 +376,7 @@ namespace SMUlib
             chns.qC10inter[2] = retMsg[5];
             chns.qC10inter[3] = retMsg[6];
 
-            msg = new byte[] { 0x66, 0x58, 0x00, 0x00, 0x00, (byte)0x34 };
+            msg = new byte[] { 0x66, 0x58, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {
@@ -387,7 +387,7 @@ namespace SMUlib
             chns.qC100slope[2] = retMsg[5];
             chns.qC100slope[3] = retMsg[6];
 
-            msg = new byte[] { 0x66, 0x59, 0x00, 0x00, 0x00, (byte)0x34 };
+            msg = new byte[] { 0x66, 0x59, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {
@@ -400,14 +400,14 @@ namespace SMUlib
 
             for (int i = 0; i < 4; i++)
             {
-                msg = new byte[] { 0x66, 0x43, 0x00, (byte)Math.Pow(2, i), 0x00, (byte)0x34 };
+                msg = new byte[] { 0x66, 0x43, 0x00, (byte)Math.Pow(2, i), 0x00, 0x34 };
                 SendMsg(msg);
                 while (!MsgHasBeenReceived)
                 {
                     Thread.Sleep(1);
                 }
 
-                msg = new byte[] { 0x66, 0x38, 0x00, 0x00, 0x00, (byte)0x34 };
+                msg = new byte[] { 0x66, 0x38, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(msg);
                 while (!MsgHasBeenReceived)
                 {
@@ -416,7 +416,7 @@ namespace SMUlib
                 int val = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
                 chns.Vslope[i] = CalcDblFromQint(val, chns.qVslope[i]);
 
-                msg = new byte[] { 0x66, 0x4E, 0x00, 0x00, 0x00, (byte)0x34 };
+                msg = new byte[] { 0x66, 0x4E, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(msg);
                 while (!MsgHasBeenReceived)
                 {
@@ -425,7 +425,7 @@ namespace SMUlib
                 int val2 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
                 chns.V4slope[i] = CalcDblFromQint(val2, chns.qV4slope[i]);
 
-                msg = new byte[] { 0x66, 0x39, 0x00, 0x00, 0x00, (byte)0x34 };
+                msg = new byte[] { 0x66, 0x39, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(msg);
                 while (!MsgHasBeenReceived)
                 {
@@ -434,7 +434,7 @@ namespace SMUlib
                 int val3 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
                 chns.Vinter[i] = CalcDblFromQint(val3, chns.qVinter[i]);
 
-                msg = new byte[] { 0x66, 0x4f, 0x00, 0x00, 0x00, (byte)0x34 };
+                msg = new byte[] { 0x66, 0x4f, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(msg);
                 while (!MsgHasBeenReceived)
                 {
@@ -443,13 +443,13 @@ namespace SMUlib
                 int val4 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
                 chns.V4inter[i] = CalcDblFromQint(val4, chns.qV4inter[i]);
 
-                msg = new byte[] { 0x66, 0x44, 0x00, (byte)Math.Pow(2, i), 0x00, (byte)0x34 };
+                msg = new byte[] { 0x66, 0x44, 0x00, (byte)Math.Pow(2, i), 0x00, 0x34 };
                 SendMsg(msg);
                 while (!MsgHasBeenReceived)
                 {
                     Thread.Sleep(1);
                 }
-                msg = new byte[] { 0x66, 0x3a, 0x00, 0x00, 0x00, (byte)0x34 };
+                msg = new byte[] { 0x66, 0x3a, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(msg);
                 while (!MsgHasBeenReceived)
                 {
@@ -458,7 +458,7 @@ namespace SMUlib
                 int val5 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
                 chns.Cslope[i] = CalcDblFromQint(val5, chns.qCslope[i]);
 
-                msg = new byte[] { 0x66, 0x52, 0x00, 0x00, 0x00, (byte)0x34 };
+                msg = new byte[] { 0x66, 0x52, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(msg);
                 while (!MsgHasBeenReceived)
                 {
@@ -467,7 +467,7 @@ namespace SMUlib
                 int val6 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
                 chns.C10slope[i] = CalcDblFromQint(val6, chns.qC10slope[i]);
 
-                msg = new byte[] { 0x66, 0x56, 0x00, 0x00, 0x00, (byte)0x34 };
+                msg = new byte[] { 0x66, 0x56, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(msg);
                 while (!MsgHasBeenReceived)
                 {
@@ -476,7 +476,7 @@ namespace SMUlib
                 int val7 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
                 chns.C100slope[i] = CalcDblFromQint(val7, chns.qC100slope[i]);
 
-                msg = new byte[] { 0x66, 0x3b, 0x00, 0x00, 0x00, (byte)0x34 };
+                msg = new byte[] { 0x66, 0x3b, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(msg);
                 while (!MsgHasBeenReceived)
                 {
@@ -485,7 +485,7 @@ namespace SMUlib
                 int val8 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
                 chns.Cinter[i] = CalcDblFromQint(val8, chns.qCinter[i]);
 
-                msg = new byte[] { 0x66, 0x53, 0x00, 0x00, 0x00, (byte)0x34 };
+                msg = new byte[] { 0x66, 0x53, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(msg);
                 while (!MsgHasBeenReceived)
                 {
@@ -494,7 +494,7 @@ namespace SMUlib
                 int val9 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
                 chns.C10inter[i] = CalcDblFromQint(val9, chns.qC10inter[i]);
 
-                msg = new byte[] { 0x66, 0x57, 0x00, 0x00, 0x00, (byte)0x34 };
+                msg = new byte[] { 0x66, 0x57, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(msg);
                 while (!MsgHasBeenReceived)
                 {
@@ -504,19 +504,19 @@ namespace SMUlib
                 chns.C100inter[i] = CalcDblFromQint(val10, chns.qC100inter[i]);
 
             }
-            msg = new byte[] { 0x66, 0x43, 0x00, 0x01, 0x00, (byte)0x34 };
+            msg = new byte[] { 0x66, 0x43, 0x00, 0x01, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {
                 Thread.Sleep(1);
             }
-            msg = new byte[] { 0x66, 0x44, 0x00, 0x01, 0x00, (byte)0x34 };
+            msg = new byte[] { 0x66, 0x44, 0x00, 0x01, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {
                 Thread.Sleep(1);
             }
-            msg = new byte[] { 0x66, 0x5a, 0x00, 0x00, 0x00, (byte)0x34 };
+            msg = new byte[] { 0x66, 0x5a, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {
@@ -524,7 +524,7 @@ namespace SMUlib
             }
             chns.qDACslope = retMsg[3];
             chns.qDAC4slope = retMsg[5];
-            msg = new byte[] { 0x66, 0x5b, 0x00, 0x00, 0x00, (byte)0x34 };
+            msg = new byte[] { 0x66, 0x5b, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {
@@ -532,7 +532,7 @@ namespace SMUlib
             }
             chns.qDACinter = retMsg[3];
             chns.qDAC4inter = retMsg[5];
-            msg = new byte[] { 0x66, 0x47, 0x00, 0x00, 0x00, (byte)0x34 };
+            msg = new byte[] { 0x66, 0x47, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {
@@ -541,7 +541,7 @@ namespace SMUlib
             int val11 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
             chns.DACslope = CalcDblFromQint(val11, chns.qDACslope);
 
-            msg = new byte[] { 0x66, 0x48, 0x00, 0x00, 0x00, (byte)0x34 };
+            msg = new byte[] { 0x66, 0x48, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {
@@ -550,7 +550,7 @@ namespace SMUlib
             int val12 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
             chns.DACinter = CalcDblFromQint(val12, chns.qDACinter);
 
-            msg = new byte[] { 0x66, 0x4a, 0x00, 0x00, 0x00, (byte)0x34 };
+            msg = new byte[] { 0x66, 0x4a, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {
@@ -559,7 +559,7 @@ namespace SMUlib
             int val13 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
             chns.DAC4slope = CalcDblFromQint(val13, chns.qDAC4slope);
 
-            msg = new byte[] { 0x66, 0x4b, 0x00, 0x00, 0x00, (byte)0x34 };
+            msg = new byte[] { 0x66, 0x4b, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {

@@ -119,7 +119,7 @@ namespace SMUlib
             {
                 byte[] m = new byte[10];
 
-                int readCount = serialPort.Read(m, 0, (int)10);
+                int readCount = serialPort.Read(m, 0, 10);
 
                 for (int i = 0; i <= 9 - readCount; i++)
                 {

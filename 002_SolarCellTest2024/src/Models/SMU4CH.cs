@@ -220,8 +220,8 @@ namespace telvoTro.Models
                     System.Threading.Thread.Sleep(1);
                 int vpgaIndex = ch.ivParameters.vpgaIndex;
                 int cpgaIndex = ch.ivParameters.cpgaIndex;
-                int vpgaFactor = (int)Math.Pow(2, Convert.ToDouble(vpgaIndex));
-                int cpgaFactor = (int)Math.Pow(2, Convert.ToDouble(cpgaIndex));
+                int vpgaFactor = (int)Math.Pow(2, vpgaIndex);
+                int cpgaFactor = (int)Math.Pow(2, cpgaIndex);
                 double volt = 0;
                 byte[] intvoltb = new byte[4];                
                 intvoltb[0] = retMsg[4];
@@ -295,8 +295,8 @@ namespace telvoTro.Models
                     System.Threading.Thread.Sleep(1);
                 int vpgaIndex = ch.ivParameters.vpgaIndex;
                 int cpgaIndex = ch.ivParameters.cpgaIndex;
-                int vpgaFactor = (int)Math.Pow(2, Convert.ToDouble(vpgaIndex));
-                int cpgaFactor = (int)Math.Pow(2, Convert.ToDouble(cpgaIndex));
+                int vpgaFactor = (int)Math.Pow(2, vpgaIndex);
+                int cpgaFactor = (int)Math.Pow(2, cpgaIndex);
                 double volt = 0;
                 byte[] intvoltb = new byte[4];
                 intvoltb[0] = retMsg[4];

@@ -115,7 +115,7 @@ namespace telvoTro.Models
             {
                 if (activeUnit != 8) MessageBox.Show("wrong unit");
 
-                byte stateByte = (byte)0;
+                byte stateByte = 0;
                 for (int i = 0; i < channelStatus.Length; i++)
                 {
                     if (channelStatus[i])
@@ -190,17 +190,17 @@ namespace telvoTro.Models
         {
             if (!Globals.Declarations.IsDemoMode)
             {
-                byte cmdByte = (byte)0x10;
+                byte cmdByte = 0x10;
                 switch (mode)
                 {
                     case SMUmode.VFIX:
-                        cmdByte = (byte)0x10;
+                        cmdByte = 0x10;
                         break;
                     case SMUmode.MPPT:
-                        cmdByte = (byte)0x1F;
+                        cmdByte = 0x1F;
                         break;
                     case SMUmode.SYNC:
-                        cmdByte = (byte)0x20;
+                        cmdByte = 0x20;
                         break;
                 }
                 byte[] cmd = new byte[] { 0x66, 0x2D, 0x00, cmdByte, 0x00, 52 };

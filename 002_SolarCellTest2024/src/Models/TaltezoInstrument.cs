@@ -180,7 +180,7 @@ namespace telvoTro.Models
             Thread.Sleep(100);
             if (MsgHasBeenReceived)
             {
-                return (int)(InBuffer[6] + InBuffer[5] * 100 + InBuffer[4] * 10000 + InBuffer[3] * 1000000);
+                return InBuffer[6] + InBuffer[5] * 100 + InBuffer[4] * 10000 + InBuffer[3] * 1000000;
             }
             else return 0;
 
