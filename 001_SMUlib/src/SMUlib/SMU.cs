@@ -465,8 +465,7 @@ namespace SMUlib
                 {
                     Thread.Sleep(1);
                 }
-                int IDN = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-                return IDN;
+                return BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
             }
             return 0;
         }

@@ -106,8 +106,7 @@ namespace SMUlib
                 int val2 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], 0, 0 }, 0);
                 double minVolt = CalcDblFromQint(val2, 11);
                 double maxVolt = CalcDblFromQint(val1, 11);
-                Point p = new Point(minVolt, maxVolt);
-                return p;
+                return new Point(minVolt, maxVolt);
             }
             else return new Point(0,0);
         }
@@ -126,8 +125,7 @@ namespace SMUlib
                 int val2 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], 0, 0 }, 0);
                 double minCurr = CalcDblFromQint(val2, 6);
                 double maxCurr = CalcDblFromQint(val1, 6);
-                Point p = new Point(minCurr, maxCurr);
-                return p;
+                return new Point(minCurr, maxCurr);
             }
             else return new Point(0, 0);
         }

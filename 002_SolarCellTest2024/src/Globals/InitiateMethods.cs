@@ -223,7 +223,6 @@ namespace telvoTro.Globals
                 {
                     if (Declarations.Channels[j].SMUindex == i + 1)
                     {
-                        Channel ch = Declarations.Channels[j];
                         wPnl.Children.Add(Declarations.Channels[j].lblOwner);
                     }
                 }
@@ -236,8 +235,7 @@ namespace telvoTro.Globals
             wPnl.Children.Clear();
             for (int i = 0; i < Declarations.Groups.Count; i++)
             {
-                Group grp = Declarations.Groups[i];
-                wPnl.Children.Add(grp.lblOwner);
+                wPnl.Children.Add(Declarations.Groups[i].lblOwner);
             }
             if (Declarations.Groups.Count > 0)
             {

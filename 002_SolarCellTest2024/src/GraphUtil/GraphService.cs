@@ -468,7 +468,6 @@ namespace telvoTro.GraphUtil
                     for (int i = 0; i < g.Channels.Count; i++)
                     {
                         Channel ch = g.Channels[i];
-                        int j = Declarations.Channels.IndexOf(ch);
                         if (ch.IVdataList.Count > 0) DrawCurve(GetIVpts(ch.IVdataList[ch.IVdataList.Count - 1], gType, ch.Area), Declarations.ChannelColors[i]);
                     }
                     break;
@@ -482,7 +481,6 @@ namespace telvoTro.GraphUtil
                     for (int i = 0; i < g.Channels.Count; i++)
                     {
                         Channel ch = g.Channels[i];
-                        int j = Declarations.Channels.IndexOf(ch);
                         if (ch.IVdataList.Count > 0) DrawCurve(GetTimePts(ch.IVdataList, gType), Declarations.ChannelColors[i]);
                     }
                     break;

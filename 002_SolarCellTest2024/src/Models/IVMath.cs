@@ -8,11 +8,9 @@ namespace telvoTro.Models
     {
         public static void GetIVparameters(IVdata ivData, double Area, double LampPower)
         {
-            IVparameters ivParam = new IVparameters();
             int indxIsc = 0;
             int indxVoc = 0;
             int indxMPP = 0;
-            int IndMPP = 0;
             double MinIsc = double.MaxValue;
             double MinVoc = double.MaxValue;
             double powMax = double.MinValue;
@@ -48,7 +46,6 @@ namespace telvoTro.Models
                 Point pt = ivData.DataPoints[i];
                 if (pt.X >= 0 && pt.X <= ivData.Voc)
                 {
-                    IndMPP++;
                     if (Math.Abs(pt.X * pt.Y) > powMax)
                     {
                         powMax = Math.Abs(pt.X * pt.Y);
@@ -179,7 +176,7 @@ namespace telvoTro.Models
         {
             double[,] mtx = new double[,] { { Math.Pow(p1.X, 2), p1.X, 1 }, { Math.Pow(p2.X, 2), p2.X, 1 }, { Math.Pow(p3.X, 2), p3.X, 1 } };
             double det = Det3x3(mtx);
-            if (Det3x3(mtx) != 0)
+            if (det != 0)
             {
                 double[,] inverted = Invert3x3(mtx);
                 double a = inverted[0, 0] * p1.Y + inverted[0, 1] * p2.Y + inverted[0, 2] * p3.Y;

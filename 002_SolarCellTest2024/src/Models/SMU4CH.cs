@@ -84,8 +84,7 @@ namespace telvoTro.Models
                 int minVoltageInt = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], 0, 0 }, 0);
                 double maxVoltage = CalcDblFromQint(minVoltageInt, 11);
                 double minVoltage = CalcDblFromQint(maxVoltageInt, 11);
-                Point r = new Point(maxVoltage, minVoltage);
-                return r;
+                return new Point(maxVoltage, minVoltage);
             }
             else
                 return new Point(0, 0);
@@ -102,8 +101,7 @@ namespace telvoTro.Models
                 int minVoltageInt = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], 0, 0 }, 0);
                 double maxVoltage = CalcDblFromQint(minVoltageInt, 6);
                 double minVoltage = CalcDblFromQint(maxVoltageInt, 6);
-                Point r = new Point(maxVoltage, minVoltage);
-                return r;
+                return new Point(maxVoltage, minVoltage);
             }
             else
                 return new Point(0, 0);
@@ -223,10 +221,7 @@ namespace telvoTro.Models
                 int vpgaFactor = (int)Math.Pow(2, vpgaIndex);
                 int cpgaFactor = (int)Math.Pow(2, cpgaIndex);
                 double volt = 0;
-                byte[] intvoltb = new byte[4];                
-                intvoltb[0] = retMsg[4];
-                intvoltb[1] = retMsg[3];
-                int intVoltage = BitConverter.ToInt32(new byte[] { intvoltb[0], intvoltb[1], 0, 0 }, 0);
+                int intVoltage = BitConverter.ToInt32(new byte[] { retMsg[4], retMsg[3], 0, 0 }, 0);
                 System.Diagnostics.Debug.Print("iVolt: " + intVoltage);
 
                 if (intVoltage < Math.Pow(2, 15))
@@ -247,11 +242,8 @@ namespace telvoTro.Models
                 double voltage = volt * slope + inter;
                 System.Diagnostics.Debug.Print("volt: " + voltage);
 
-                byte[] intcurrb = new byte[4];
-                intcurrb[0] = retMsg[6];
-                intcurrb[1] = retMsg[5];
                 double current = 0;
-                int intCurrent_ = BitConverter.ToInt32(new byte[] { intcurrb[0], intcurrb[1], 0, 0 }, 0);
+                int intCurrent_ = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], 0, 0 }, 0);
                 if (intCurrent_ < Math.Pow(2, 15))
                 {
                     current = 0.0625E-3 * intCurrent_ / cpgaFactor;
@@ -277,9 +269,7 @@ namespace telvoTro.Models
                     default:
                         break;
                 }
-                double Current = current * slope + inter;
-                Point r = new Point(voltage, Current);
-                return r;
+                return new Point(voltage, current * slope + inter);
             }
             else
                 return new Point(0, 0);
@@ -298,10 +288,7 @@ namespace telvoTro.Models
                 int vpgaFactor = (int)Math.Pow(2, vpgaIndex);
                 int cpgaFactor = (int)Math.Pow(2, cpgaIndex);
                 double volt = 0;
-                byte[] intvoltb = new byte[4];
-                intvoltb[0] = retMsg[4];
-                intvoltb[1] = retMsg[3];
-                int intVoltage = BitConverter.ToInt32(new byte[] { intvoltb[0], intvoltb[1], 0, 0 }, 0);
+                int intVoltage = BitConverter.ToInt32(new byte[] { retMsg[4], retMsg[3], 0, 0 }, 0);
                 System.Diagnostics.Debug.Print("iVolt: " + intVoltage);
                 if (intVoltage < Math.Pow(2, 15))
                 {
@@ -321,11 +308,8 @@ namespace telvoTro.Models
                 double voltage = volt * slope + inter;
                 System.Diagnostics.Debug.Print("volt: " + voltage);
 
-                byte[] intcurrb = new byte[4];
-                intcurrb[0] = retMsg[6];
-                intcurrb[1] = retMsg[5];
                 double current = 0;
-                int intCurrent_ = BitConverter.ToInt32(new byte[] { intcurrb[0], intcurrb[1], 0, 0 }, 0);
+                int intCurrent_ = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], 0, 0 }, 0);
                 if (intCurrent_ < Math.Pow(2, 15))
                 {
                     current = 0.0625E-3 * intCurrent_ / cpgaFactor;
@@ -351,9 +335,7 @@ namespace telvoTro.Models
                     default:
                         break;
                 }
-                double Current = current * slope + inter;
-                Point r = new Point(voltage, Current);
-                return r;
+                return new Point(voltage, current * slope + inter);
             }
             else
                 return new Point(0, 0);

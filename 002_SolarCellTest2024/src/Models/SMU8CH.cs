@@ -213,9 +213,7 @@ namespace telvoTro.Models
             byte[] cmd = new byte[] { 0x66, 0x2E, 0x00, 0x00, 0x00, 52 };
             SendMsg(cmd); while (!MsgHasBeenReceived) { Thread.Sleep(1); }
 
-            byte[] arr = new byte[] { retMsg[4], retMsg[3], 0, 0 };
-            int res = retMsg[4];
-            switch (res)
+            switch (retMsg[4])
             {
                 case 0x10: return SMUmode.VFIX;
                 case 0x1F: return SMUmode.MPPT;
@@ -249,7 +247,6 @@ namespace telvoTro.Models
             {
                 byte[] cmd = new byte[] { 0x66, 0x45, 0x00, 0x00, 0x00, 52 };
                 SendMsg(cmd); while (!MsgHasBeenReceived) { Thread.Sleep(1); }
-                byte[] arr = new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] };
             }
         }
 
@@ -425,7 +422,6 @@ namespace telvoTro.Models
 
         public Point GetVoltageAndCurrentADC(int index, ViewModels.Channel ch)
         {
-            Point p = new Point();
             if (!Globals.Declarations.IsDemoMode)
             {
                 byte[] idx = BitConverter.GetBytes(index);
@@ -696,8 +692,6 @@ namespace telvoTro.Models
             {
                 byte[] cmd = new byte[] { 0x66, 0x08, 0x00, 0x00, 0x00, 52 };
                 SendMsg(cmd); while (!MsgHasBeenReceived) { Thread.Sleep(1); }
-                byte[] arr = { retMsg[6], retMsg[5], retMsg[4], retMsg[3] };
-                
                 return retMsg[3];
             }
             else return 0;
@@ -775,9 +769,7 @@ namespace telvoTro.Models
                 double tempValue = (Math.Pow(A, 2) - (4 * B) * (1 - PT100 / 100));
                 if (tempValue < 0) return 0;
 
-                double temp = (-A + Math.Sqrt(Math.Pow(A, 2) - 4 * B * (1 - PT100 / 100))) / (2 * B);
-                
-                return temp;
+                return (-A + Math.Sqrt(Math.Pow(A, 2) - 4 * B * (1 - PT100 / 100))) / (2 * B);
             }
             else return 0;
         }
@@ -892,9 +884,7 @@ namespace telvoTro.Models
             {
                 byte[] cmd = new byte[] { 0x66, 0x2F, 0x00, 0x00, 0x00, 52 };
                 SendMsg(cmd); while (!MsgHasBeenReceived) { Thread.Sleep(1); }
-                int temp = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-
-                return temp;
+                return BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
             }
             else return 0;
         }
@@ -923,9 +913,7 @@ namespace telvoTro.Models
         {
             if (double.IsNaN(d)) return 0;
 
-            int iTemp = (int)(Math.Abs(d) * Math.Pow(2, q + 1));
-
-            return iTemp;
+            return (int)(Math.Abs(d) * Math.Pow(2, q + 1));
         }
 
         public static string ByteArrayToString(byte[] ba)
@@ -943,7 +931,6 @@ namespace telvoTro.Models
             uint exponent = 0;
             double twoToXth = 1;
             int bitT;
-            double returnValue;
             for (int bitPos = 31; bitPos >= 0; bitPos--)
             {
                 if ((i & BitMask) != 0)
@@ -969,9 +956,7 @@ namespace telvoTro.Models
                 }
             }
 
-            returnValue = Math.Pow(-1, signBit) * Math.Pow(2, exponent - 127.0) * twoToXth;
-
-            return returnValue;
+            return Math.Pow(-1, signBit) * Math.Pow(2, exponent - 127.0) * twoToXth;
         }
     }
 }

@@ -60,7 +60,7 @@ namespace telvoTro.Utilities
                     {
                         var ch = channelsToGroup[i];
                         ch.ParametersCanChange = false;
-                        ch.GroupIndex = stringGroupIndex.ToString();
+                        ch.GroupIndex = stringGroupIndex;
                         ch.SelectedMeasurementIndex = newGroup.SelectedMeasurementIndex;
 
                         if (DC.IsSameArea)

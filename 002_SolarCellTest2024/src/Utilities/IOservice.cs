@@ -117,23 +117,19 @@ namespace telvoTro.Utilities
                     
                     if (dl.V10isActive)
                     {
-                        double meas = dl.LastV10;
-                        wr.WriteLine(dl.SMU.Name + " " + dl.VarName10V + "(" + dl.UnitName10V + ")" + "\t" + meas.ToString("f3").Replace(",", "."));
+                        wr.WriteLine(dl.SMU.Name + " " + dl.VarName10V + "(" + dl.UnitName10V + ")" + "\t" + dl.LastV10.ToString("f3").Replace(",", "."));
                     }
                     if (dl.V5isActive)
                     {
-                        double meas = dl.LastV5;
-                        wr.WriteLine(dl.SMU.Name + " " + dl.VarName5V + "(" + dl.UnitName5V + ")" + "\t" + meas.ToString("f3").Replace(",", "."));
+                        wr.WriteLine(dl.SMU.Name + " " + dl.VarName5V + "(" + dl.UnitName5V + ")" + "\t" + dl.LastV5.ToString("f3").Replace(",", "."));
                     }
                     if (dl.V1isActive)
                     {
-                        double meas = dl.LastV1;
-                        wr.WriteLine(dl.SMU.Name + " " + dl.VarName1V + "(" + dl.UnitName1V + ")" + "\t" + meas.ToString("f3").Replace(",", "."));
+                        wr.WriteLine(dl.SMU.Name + " " + dl.VarName1V + "(" + dl.UnitName1V + ")" + "\t" + dl.LastV1.ToString("f3").Replace(",", "."));
                     }
                     if (dl.mAisActive)
                     {
-                        double meas = dl.LastmA;
-                        wr.WriteLine(dl.SMU.Name + " " + dl.VarName20mA + "(" + dl.UnitName20mA + ")" + "\t" + meas.ToString("f3").Replace(",", "."));
+                        wr.WriteLine(dl.SMU.Name + " " + dl.VarName20mA + "(" + dl.UnitName20mA + ")" + "\t" + dl.LastmA.ToString("f3").Replace(",", "."));
                     }
 
                 }
@@ -280,7 +276,7 @@ namespace telvoTro.Utilities
                 StreamWriter wr = new StreamWriter("DataLoggerSettings.txt");
                 for (int i = 0; i < outputStrings.Count; i++)
                 {
-                    wr.WriteLine(outputStrings[i].ToString());
+                    wr.WriteLine(outputStrings[i]);
                 }
                 wr.Close();
                 wr.Dispose();
@@ -402,7 +398,7 @@ namespace telvoTro.Utilities
 
             wr.WriteLine(ch.FullName);
             wr.WriteLine((ch.SMUindex - 1).ToString());
-            wr.WriteLine(ch.GroupIndex.ToString());
+            wr.WriteLine(ch.GroupIndex);
             wr.WriteLine(ch.Area.ToString());
             wr.WriteLine(ch.SelectedMeasurementIndex.ToString());
             wr.WriteLine(ch.ivParameters.Vmin.ToString());
@@ -672,12 +668,10 @@ namespace telvoTro.Utilities
                     foreach (string Smufolder in SMUfolders)
                     {
                         string[] files = Directory.GetFiles(Smufolder);
-                        int counter = 0;
                         foreach (string fileStr in files)
                         {
                             if (fileStr.Contains("CH"))
                             {
-                                counter++;
                                 Channel newCh = ReadChannelSettingsFromFile(fileStr);
                                 if ((newCh.SMUindex == (ch.SMUindex - 1)) && (newCh.FullName == ch.FullName))
                                 {

@@ -878,7 +878,6 @@ namespace telvoTro.Utilities
 
 
             byte mask = (byte)(1 << outputBitIndex); // for output 24V
-            bool bitState = (outputstates & mask) != 0;// Check if bit at BitIndex is true
             if (dvm.Output24VisActive)
             {
                 outputstates |= mask;//set
@@ -891,7 +890,6 @@ namespace telvoTro.Utilities
             outputBitIndex = 1;
 
             mask = (byte)(1 << outputBitIndex); // for output 12V
-            bitState = (outputstates & mask) != 0;// Check if bit at BitIndex is true
             if (dvm.Output12VisActive)
             {
                 outputstates |= mask;//set
@@ -903,7 +901,6 @@ namespace telvoTro.Utilities
             outputBitIndex = 2;
 
             mask = (byte)(1 << outputBitIndex); // for output 5V
-            bitState = (outputstates & mask) != 0; // Check if bit at BitIndex is true
 
             if (dvm.Output5VisActive)
             {

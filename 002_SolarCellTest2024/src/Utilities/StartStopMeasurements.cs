@@ -17,13 +17,11 @@ namespace telvoTro.Utilities
         {
             if (owner.GetType() == typeof(Channel))
             {
-                var ch = (Channel)owner;
-                StartMeasurementOnChannel(ch);
+                StartMeasurementOnChannel((Channel)owner);
             }
             else if(owner.GetType() == typeof(Group))
             {
-                var grp = (Group)owner;
-                StartMeasurementOnGroup(grp);
+                StartMeasurementOnGroup((Group)owner);
             }
         }
 
@@ -114,13 +112,11 @@ namespace telvoTro.Utilities
         {
             if (owner.GetType() == typeof(Channel))
             {
-                var ch = (Channel)owner;
-                StopMeasurementOnChannel(ch);
+                StopMeasurementOnChannel((Channel)owner);
             }
             else if (owner.GetType() == typeof(Group))
             {
-                var grp = (Group)owner;
-                StopMeasurementOnGroup(grp);
+                StopMeasurementOnGroup((Group)owner);
             }
         }
 
