@@ -194,35 +194,35 @@ namespace SMUlib
                 int cpga = (int)Math.Pow(2, ci);
 
                 byte[] dataBytesV = new byte[] { retMsg[4], retMsg[3], 0, 0 };
-                int vvv = BitConverter.ToInt32(dataBytesV, 0);
+                int vADC = BitConverter.ToInt32(dataBytesV, 0);
                 double V = 0;
-                if (vvv < Math.Pow(2, 15))
+                if (vADC < Math.Pow(2, 15))
                 {
-                    V = 62.5e-6 * vvv / vpga;
+                    V = 62.5e-6 * vADC / vpga;
                 }
                 else
                 {
-                    V = -(Math.Pow(2, 16) - vvv) * 62.5 * 1e-6 / vpga;
+                    V = -(Math.Pow(2, 16) - vADC) * 62.5 * 1e-6 / vpga;
                 }
 
-                double vvvv = (V) * ch.CalibrationParameters.Vslope[vi] + ch.CalibrationParameters.Vinter[vi];
+                double Vmeas = (V) * ch.CalibrationParameters.Vslope[vi] + ch.CalibrationParameters.Vinter[vi];
 
                 byte[] dataBytesI = new byte[] { retMsg[6], retMsg[5], 0, 0 };
 
-                int iii = BitConverter.ToInt32(dataBytesI, 0);
+                int cADC = BitConverter.ToInt32(dataBytesI, 0);
 
-                if (iii < Math.Pow(2, 15))
+                if (cADC < Math.Pow(2, 15))
                 {
-                    V = 62.5e-6 * iii / cpga;
+                    V = 62.5e-6 * cADC / cpga;
                 }
                 else
                 {
-                    V = -(Math.Pow(2, 16) - iii) * 62.5 * 1e-6 / cpga;
+                    V = -(Math.Pow(2, 16) - cADC) * 62.5 * 1e-6 / cpga;
                 }
 
-                double III = -(V * ch.CalibrationParameters.Cslope[ci] + ch.CalibrationParameters.Cinter[ci]);
+                double Cmeas = -(V * ch.CalibrationParameters.Cslope[ci] + ch.CalibrationParameters.Cinter[ci]);
 
-                return new Point(vvvv, III);
+                return new Point(Vmeas, Cmeas);
             }
             return new Point(0, 0);
         }
@@ -450,9 +450,9 @@ namespace SMUlib
             {
                 Thread.Sleep(1);
             }
-            int retSlopeInt2 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-            calParams.iDACinter = retSlopeInt2;
-            calParams.DACinter = CalcDblFromQint(retSlopeInt2, calParams.qDACinter);
+            int DACInterInt = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+            calParams.iDACinter = DACInterInt;
+            calParams.DACinter = CalcDblFromQint(DACInterInt, calParams.qDACinter);
         }
 
         public int GetUIDN()

@@ -102,10 +102,10 @@ namespace SMUlib
                 {
                     Thread.Sleep(1);
                 }
-                int val1 = BitConverter.ToInt32(new byte[] { retMsg[4], retMsg[3], 0, 0 }, 0);
-                int val2 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], 0, 0 }, 0);
-                double minVolt = CalcDblFromQint(val2, 11);
-                double maxVolt = CalcDblFromQint(val1, 11);
+                int maxVoltInt = BitConverter.ToInt32(new byte[] { retMsg[4], retMsg[3], 0, 0 }, 0);
+                int minVoltInt = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], 0, 0 }, 0);
+                double minVolt = CalcDblFromQint(minVoltInt, 11);
+                double maxVolt = CalcDblFromQint(maxVoltInt, 11);
                 return new Point(minVolt, maxVolt);
             }
             else return new Point(0,0);
@@ -121,10 +121,10 @@ namespace SMUlib
                 {
                     Thread.Sleep(1);
                 }
-                int val1 = BitConverter.ToInt32(new byte[] { retMsg[4], retMsg[3], 0, 0 }, 0);
-                int val2 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], 0, 0 }, 0);
-                double minCurr = CalcDblFromQint(val2, 6);
-                double maxCurr = CalcDblFromQint(val1, 6);
+                int maxCurrInt = BitConverter.ToInt32(new byte[] { retMsg[4], retMsg[3], 0, 0 }, 0);
+                int minCurrInt = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], 0, 0 }, 0);
+                double minCurr = CalcDblFromQint(minCurrInt, 6);
+                double maxCurr = CalcDblFromQint(maxCurrInt, 6);
                 return new Point(minCurr, maxCurr);
             }
             else return new Point(0, 0);
@@ -140,13 +140,13 @@ namespace SMUlib
                 {
                     Thread.Sleep(1);
                 }
-                int val1 = BitConverter.ToInt32(new byte[] { retMsg[3], 0, 0, 0 }, 0);
-                int val2 = BitConverter.ToInt32(new byte[] { retMsg[4], 0, 0, 0 }, 0);
-                if (val1 == 0x14) VoltHardwareScale = 0;
+                int voltScale = BitConverter.ToInt32(new byte[] { retMsg[3], 0, 0, 0 }, 0);
+                int currScale = BitConverter.ToInt32(new byte[] { retMsg[4], 0, 0, 0 }, 0);
+                if (voltScale == 0x14) VoltHardwareScale = 0;
                 else VoltHardwareScale = 1;
-                if (val2 == 0x01) CurrentHardwareScale = 0;
-                else if (val2 == 0x02) CurrentHardwareScale = 1;
-                else if (val2 == 0x03) CurrentHardwareScale = 2;
+                if (currScale == 0x01) CurrentHardwareScale = 0;
+                else if (currScale == 0x02) CurrentHardwareScale = 1;
+                else if (currScale == 0x03) CurrentHardwareScale = 2;
             }
         }
 
@@ -235,8 +235,8 @@ namespace SMUlib
 
         public void GetCalibrationValues(Channel ch)
         {
-            CalibrationParameters chns = ch.CalibrationParameters;
-            chns.UIDN = GetUIDN();
+            CalibrationParameters calParams = ch.CalibrationParameters;
+            calParams.UIDN = GetUIDN();
 
             byte[] msg = new byte[] { 0x66, 0x3e, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
@@ -244,10 +244,10 @@ namespace SMUlib
             {
                 Thread.Sleep(1);
             }
-            chns.qVmin = retMsg[3];
-            chns.qVmax = retMsg[4];
-            chns.qCmin = retMsg[5];
-            chns.qCmax = retMsg[6];
+            calParams.qVmin = retMsg[3];
+            calParams.qVmax = retMsg[4];
+            calParams.qCmin = retMsg[5];
+            calParams.qCmax = retMsg[6];
             
             msg = new byte[] { 0x66, 0x34, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
@@ -256,7 +256,7 @@ namespace SMUlib
                 Thread.Sleep(1);
             }
             int qInt = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-            chns.Vmin = CalcDblFromQint(qInt, chns.qVmin);
+            calParams.Vmin = CalcDblFromQint(qInt, calParams.qVmin);
 
             msg = new byte[] { 0x66, 0x35, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
@@ -265,7 +265,7 @@ namespace SMUlib
                 Thread.Sleep(1);
             }
             qInt = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-            chns.Vmax = CalcDblFromQint(qInt, chns.qVmax);
+            calParams.Vmax = CalcDblFromQint(qInt, calParams.qVmax);
 
             msg = new byte[] { 0x66, 0x36, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
@@ -274,7 +274,7 @@ namespace SMUlib
                 Thread.Sleep(1);    
             }
             qInt = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-            chns.Cmin = CalcDblFromQint(qInt, chns.qCmin);
+            calParams.Cmin = CalcDblFromQint(qInt, calParams.qCmin);
 
             msg = new byte[] { 0x66, 0x37, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
@@ -283,7 +283,7 @@ namespace SMUlib
                 Thread.Sleep(1);   
             }
             qInt = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-            chns.Cmax = CalcDblFromQint(qInt, chns.qCmax);
+            calParams.Cmax = CalcDblFromQint(qInt, calParams.qCmax);
 
             msg = new byte[] { 0x66, 0x3f, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
@@ -292,10 +292,10 @@ namespace SMUlib
                 Thread.Sleep(1);
             }
 
-            chns.qVslope[0] = retMsg[3];
-            chns.qVslope[1] = retMsg[4];
-            chns.qVslope[2] = retMsg[5];
-            chns.qVslope[3] = retMsg[6];
+            calParams.qVslope[0] = retMsg[3];
+            calParams.qVslope[1] = retMsg[4];
+            calParams.qVslope[2] = retMsg[5];
+            calParams.qVslope[3] = retMsg[6];
 
             msg = new byte[] { 0x66, 0x50, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
@@ -303,10 +303,10 @@ namespace SMUlib
             {
                 Thread.Sleep(1);
             }
-            chns.qV4slope[0] = retMsg[3];
-            chns.qV4slope[1] = retMsg[4];
-            chns.qV4slope[2] = retMsg[5];
-            chns.qV4slope[3] = retMsg[6];
+            calParams.qV4slope[0] = retMsg[3];
+            calParams.qV4slope[1] = retMsg[4];
+            calParams.qV4slope[2] = retMsg[5];
+            calParams.qV4slope[3] = retMsg[6];
 
             msg = new byte[] { 0x66, 0x41, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
@@ -314,10 +314,10 @@ namespace SMUlib
             {
                 Thread.Sleep(1);   
             }
-            chns.qVinter[0] = retMsg[3];
-            chns.qVinter[1] = retMsg[4];
-            chns.qVinter[2] = retMsg[5];
-            chns.qVinter[3] = retMsg[6];
+            calParams.qVinter[0] = retMsg[3];
+            calParams.qVinter[1] = retMsg[4];
+            calParams.qVinter[2] = retMsg[5];
+            calParams.qVinter[3] = retMsg[6];
 
             msg = new byte[] { 0x66, 0x51, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
@@ -325,10 +325,10 @@ namespace SMUlib
             {
                 Thread.Sleep(1);
             }
-            chns.qV4inter[0] = retMsg[3];
-            chns.qV4inter[1] = retMsg[4];
-            chns.qV4inter[2] = retMsg[5];
-            chns.qV4inter[3] = retMsg[6];
+            calParams.qV4inter[0] = retMsg[3];
+            calParams.qV4inter[1] = retMsg[4];
+            calParams.qV4inter[2] = retMsg[5];
+            calParams.qV4inter[3] = retMsg[6];
 
             msg = new byte[] { 0x66, 0x40, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
@@ -336,10 +336,10 @@ namespace SMUlib
             {
                 Thread.Sleep(1);  
             }
-            chns.qCslope[0] = retMsg[3];
-            chns.qCslope[1] = retMsg[4];
-            chns.qCslope[2] = retMsg[5];
-            chns.qCslope[3] = retMsg[6];
+            calParams.qCslope[0] = retMsg[3];
+            calParams.qCslope[1] = retMsg[4];
+            calParams.qCslope[2] = retMsg[5];
+            calParams.qCslope[3] = retMsg[6];
 
             msg = new byte[] { 0x66, 0x42, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
@@ -347,10 +347,10 @@ namespace SMUlib
             {
                 Thread.Sleep(1);
             }
-            chns.qCinter[0] = retMsg[3];
-            chns.qCinter[1] = retMsg[4];
-            chns.qCinter[2] = retMsg[5];
-            chns.qCinter[3] = retMsg[6];
+            calParams.qCinter[0] = retMsg[3];
+            calParams.qCinter[1] = retMsg[4];
+            calParams.qCinter[2] = retMsg[5];
+            calParams.qCinter[3] = retMsg[6];
 
             msg = new byte[] { 0x66, 0x54, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
@@ -358,10 +358,10 @@ namespace SMUlib
             {
                 Thread.Sleep(1);   
             }
-            chns.qC10slope[0] = retMsg[3];
-            chns.qC10slope[1] = retMsg[4];
-            chns.qC10slope[2] = retMsg[5];
-            chns.qC10slope[3] = retMsg[6];
+            calParams.qC10slope[0] = retMsg[3];
+            calParams.qC10slope[1] = retMsg[4];
+            calParams.qC10slope[2] = retMsg[5];
+            calParams.qC10slope[3] = retMsg[6];
 
             msg = new byte[] { 0x66, 0x55, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
@@ -369,10 +369,10 @@ namespace SMUlib
             {
                 Thread.Sleep(1);
             }
-            chns.qC10inter[0] = retMsg[3];
-            chns.qC10inter[1] = retMsg[4];
-            chns.qC10inter[2] = retMsg[5];
-            chns.qC10inter[3] = retMsg[6];
+            calParams.qC10inter[0] = retMsg[3];
+            calParams.qC10inter[1] = retMsg[4];
+            calParams.qC10inter[2] = retMsg[5];
+            calParams.qC10inter[3] = retMsg[6];
 
             msg = new byte[] { 0x66, 0x58, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
@@ -380,10 +380,10 @@ namespace SMUlib
             {
                 Thread.Sleep(1);   
             }
-            chns.qC100slope[0] = retMsg[3];
-            chns.qC100slope[1] = retMsg[4];
-            chns.qC100slope[2] = retMsg[5];
-            chns.qC100slope[3] = retMsg[6];
+            calParams.qC100slope[0] = retMsg[3];
+            calParams.qC100slope[1] = retMsg[4];
+            calParams.qC100slope[2] = retMsg[5];
+            calParams.qC100slope[3] = retMsg[6];
 
             msg = new byte[] { 0x66, 0x59, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
@@ -391,10 +391,10 @@ namespace SMUlib
             {
                 Thread.Sleep(1);
             }
-            chns.qC100inter[0] = retMsg[3];
-            chns.qC100inter[1] = retMsg[4];
-            chns.qC100inter[2] = retMsg[5];
-            chns.qC100inter[3] = retMsg[6];
+            calParams.qC100inter[0] = retMsg[3];
+            calParams.qC100inter[1] = retMsg[4];
+            calParams.qC100inter[2] = retMsg[5];
+            calParams.qC100inter[3] = retMsg[6];
 
             for (int i = 0; i < 4; i++)
             {
@@ -411,8 +411,8 @@ namespace SMUlib
                 {
                     Thread.Sleep(1);
                 }
-                int val = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-                chns.Vslope[i] = CalcDblFromQint(val, chns.qVslope[i]);
+                int intVslope = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+                calParams.Vslope[i] = CalcDblFromQint(intVslope, calParams.qVslope[i]);
 
                 msg = new byte[] { 0x66, 0x4E, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(msg);
@@ -420,8 +420,8 @@ namespace SMUlib
                 {
                     Thread.Sleep(1);
                 }
-                int val2 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-                chns.V4slope[i] = CalcDblFromQint(val2, chns.qV4slope[i]);
+                int intV4slope = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+                calParams.V4slope[i] = CalcDblFromQint(intV4slope, calParams.qV4slope[i]);
 
                 msg = new byte[] { 0x66, 0x39, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(msg);
@@ -429,8 +429,8 @@ namespace SMUlib
                 {
                     Thread.Sleep(1);
                 }
-                int val3 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-                chns.Vinter[i] = CalcDblFromQint(val3, chns.qVinter[i]);
+                int intVinter = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+                calParams.Vinter[i] = CalcDblFromQint(intVinter, calParams.qVinter[i]);
 
                 msg = new byte[] { 0x66, 0x4f, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(msg);
@@ -438,8 +438,8 @@ namespace SMUlib
                 {
                     Thread.Sleep(1);
                 }
-                int val4 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-                chns.V4inter[i] = CalcDblFromQint(val4, chns.qV4inter[i]);
+                int intV4inter = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+                calParams.V4inter[i] = CalcDblFromQint(intV4inter, calParams.qV4inter[i]);
 
                 msg = new byte[] { 0x66, 0x44, 0x00, (byte)Math.Pow(2, i), 0x00, 0x34 };
                 SendMsg(msg);
@@ -453,8 +453,8 @@ namespace SMUlib
                 {
                     Thread.Sleep(1);
                 }
-                int val5 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-                chns.Cslope[i] = CalcDblFromQint(val5, chns.qCslope[i]);
+                int intCslope = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+                calParams.Cslope[i] = CalcDblFromQint(intCslope, calParams.qCslope[i]);
 
                 msg = new byte[] { 0x66, 0x52, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(msg);
@@ -462,8 +462,8 @@ namespace SMUlib
                 {
                     Thread.Sleep(1);
                 }
-                int val6 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-                chns.C10slope[i] = CalcDblFromQint(val6, chns.qC10slope[i]);
+                int intC10slope = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+                calParams.C10slope[i] = CalcDblFromQint(intC10slope, calParams.qC10slope[i]);
 
                 msg = new byte[] { 0x66, 0x56, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(msg);
@@ -471,8 +471,8 @@ namespace SMUlib
                 {
                     Thread.Sleep(1);
                 }
-                int val7 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-                chns.C100slope[i] = CalcDblFromQint(val7, chns.qC100slope[i]);
+                int intC100slope = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+                calParams.C100slope[i] = CalcDblFromQint(intC100slope, calParams.qC100slope[i]);
 
                 msg = new byte[] { 0x66, 0x3b, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(msg);
@@ -480,8 +480,8 @@ namespace SMUlib
                 {
                     Thread.Sleep(1);
                 }
-                int val8 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-                chns.Cinter[i] = CalcDblFromQint(val8, chns.qCinter[i]);
+                int intCinter = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+                calParams.Cinter[i] = CalcDblFromQint(intCinter, calParams.qCinter[i]);
 
                 msg = new byte[] { 0x66, 0x53, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(msg);
@@ -489,8 +489,8 @@ namespace SMUlib
                 {
                     Thread.Sleep(1);
                 }
-                int val9 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-                chns.C10inter[i] = CalcDblFromQint(val9, chns.qC10inter[i]);
+                int intC10inter = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+                calParams.C10inter[i] = CalcDblFromQint(intC10inter, calParams.qC10inter[i]);
 
                 msg = new byte[] { 0x66, 0x57, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(msg);
@@ -498,8 +498,8 @@ namespace SMUlib
                 {
                     Thread.Sleep(1);
                 }
-                int val10 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-                chns.C100inter[i] = CalcDblFromQint(val10, chns.qC100inter[i]);
+                int intC100inter = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+                calParams.C100inter[i] = CalcDblFromQint(intC100inter, calParams.qC100inter[i]);
 
             }
             msg = new byte[] { 0x66, 0x43, 0x00, 0x01, 0x00, 0x34 };
@@ -520,24 +520,24 @@ namespace SMUlib
             {
                    Thread.Sleep(1);
             }
-            chns.qDACslope = retMsg[3];
-            chns.qDAC4slope = retMsg[5];
+            calParams.qDACslope = retMsg[3];
+            calParams.qDAC4slope = retMsg[5];
             msg = new byte[] { 0x66, 0x5b, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {
                    Thread.Sleep(1);
             }
-            chns.qDACinter = retMsg[3];
-            chns.qDAC4inter = retMsg[5];
+            calParams.qDACinter = retMsg[3];
+            calParams.qDAC4inter = retMsg[5];
             msg = new byte[] { 0x66, 0x47, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
             while (!MsgHasBeenReceived)
             {
                 Thread.Sleep(1);
             }
-            int val11 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-            chns.DACslope = CalcDblFromQint(val11, chns.qDACslope);
+            int intDACslope = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+            calParams.DACslope = CalcDblFromQint(intDACslope, calParams.qDACslope);
 
             msg = new byte[] { 0x66, 0x48, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
@@ -545,8 +545,8 @@ namespace SMUlib
             {
                 Thread.Sleep(1);
             }
-            int val12 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-            chns.DACinter = CalcDblFromQint(val12, chns.qDACinter);
+            int intDACinter = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+            calParams.DACinter = CalcDblFromQint(intDACinter, calParams.qDACinter);
 
             msg = new byte[] { 0x66, 0x4a, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
@@ -554,8 +554,8 @@ namespace SMUlib
             {
                 Thread.Sleep(1);
             }
-            int val13 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-            chns.DAC4slope = CalcDblFromQint(val13, chns.qDAC4slope);
+            int intDAC4slope = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+            calParams.DAC4slope = CalcDblFromQint(intDAC4slope, calParams.qDAC4slope);
 
             msg = new byte[] { 0x66, 0x4b, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(msg);
@@ -563,8 +563,8 @@ namespace SMUlib
             {
                 Thread.Sleep(1);
             }
-            int val14 = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-            chns.DAC4inter = CalcDblFromQint(val14, chns.qDAC4inter);
+            int intDAC4inter = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
+            calParams.DAC4inter = CalcDblFromQint(intDAC4inter, calParams.qDAC4inter);
         }
 
         private double CalcDblFromQint(int qInt, int q)

@@ -169,16 +169,16 @@ namespace telvoTro.Globals
 
         public static void FillDataLoggerPanel(StackPanel pnl)
         {
-            foreach (ISMU sMU in Declarations.SMUs)
+            foreach (ISMU smu in Declarations.SMUs)
             {
-                if (sMU.HasDatalogger == true)
+                if (smu.HasDatalogger == true)
                 {
                     ucDataLogger dl = new ucDataLogger();
                     DataLoggerVM dlVM = dl.dataloggerVM;
                     Declarations.DataLoggers.Add(dlVM);
-                    dlVM.LblBackColor = sMU.SMUcolor;
-                    dlVM.LblText = sMU.Name;
-                    dlVM.SMU = sMU;
+                    dlVM.LblBackColor = smu.SMUcolor;
+                    dlVM.LblText = smu.Name;
+                    dlVM.SMU = smu;
 
                     pnl.Children.Add(dl);
                 }
@@ -188,15 +188,15 @@ namespace telvoTro.Globals
 
         public static void FillTempHumSensorPannel(StackPanel pnl)
         {
-            foreach (ISMU sMU in Declarations.SMUs)
+            foreach (ISMU smu in Declarations.SMUs)
             {
                 ucTempHumSensor t = new ucTempHumSensor();
                 TempHumSensorVM tVM = t.tempHumSensorVM;
                 Declarations.TempHumSensors.Add(tVM);
-                tVM.LblBackColor = sMU.SMUcolor;
-                tVM.LblText = sMU.Name;
-                tVM.SMU = sMU;
-                sMU.tempHumSensor = tVM;
+                tVM.LblBackColor = smu.SMUcolor;
+                tVM.LblText = smu.Name;
+                tVM.SMU = smu;
+                smu.tempHumSensor = tVM;
                 pnl.Children.Add(t);
             }
         }

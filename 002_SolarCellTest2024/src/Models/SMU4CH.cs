@@ -82,9 +82,9 @@ namespace telvoTro.Models
                     System.Threading.Thread.Sleep(1);
                 int maxVoltageInt = BitConverter.ToInt32(new byte[] { retMsg[4], retMsg[3], 0, 0 }, 0);
                 int minVoltageInt = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], 0, 0 }, 0);
-                double maxVoltage = CalcDblFromQint(minVoltageInt, 11);
-                double minVoltage = CalcDblFromQint(maxVoltageInt, 11);
-                return new Point(maxVoltage, minVoltage);
+                double minVoltage = CalcDblFromQint(minVoltageInt, 11);
+                double maxVoltage = CalcDblFromQint(maxVoltageInt, 11);
+                return new Point(minVoltage, maxVoltage);
             }
             else
                 return new Point(0, 0);
@@ -97,11 +97,11 @@ namespace telvoTro.Models
                 SendMsg(message);
                 while (MsgHasBeenReceived == false)
                     System.Threading.Thread.Sleep(1);
-                int maxVoltageInt = BitConverter.ToInt32(new byte[] { retMsg[4], retMsg[3], 0, 0 }, 0);
-                int minVoltageInt = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], 0, 0 }, 0);
-                double maxVoltage = CalcDblFromQint(minVoltageInt, 6);
-                double minVoltage = CalcDblFromQint(maxVoltageInt, 6);
-                return new Point(maxVoltage, minVoltage);
+                int maxCurrentInt = BitConverter.ToInt32(new byte[] { retMsg[4], retMsg[3], 0, 0 }, 0);
+                int minCurrentInt = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], 0, 0 }, 0);
+                double minCurrent = CalcDblFromQint(minCurrentInt, 6);
+                double maxCurrent = CalcDblFromQint(maxCurrentInt, 6);
+                return new Point(minCurrent, maxCurrent);
             }
             else
                 return new Point(0, 0);
@@ -243,14 +243,14 @@ namespace telvoTro.Models
                 System.Diagnostics.Debug.Print("volt: " + voltage);
 
                 double current = 0;
-                int intCurrent_ = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], 0, 0 }, 0);
-                if (intCurrent_ < Math.Pow(2, 15))
+                int intCurrent = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], 0, 0 }, 0);
+                if (intCurrent < Math.Pow(2, 15))
                 {
-                    current = 0.0625E-3 * intCurrent_ / cpgaFactor;
+                    current = 0.0625E-3 * intCurrent / cpgaFactor;
                 }
                 else
                 {
-                    current = (-(Math.Pow(2, 16)) + intCurrent_) * 62.5 * 1E-6 / cpgaFactor;
+                    current = (-(Math.Pow(2, 16)) + intCurrent) * 62.5 * 1E-6 / cpgaFactor;
                 }
                 switch (CurrentHardwareScale[activeUnit])
                 {
@@ -309,14 +309,14 @@ namespace telvoTro.Models
                 System.Diagnostics.Debug.Print("volt: " + voltage);
 
                 double current = 0;
-                int intCurrent_ = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], 0, 0 }, 0);
-                if (intCurrent_ < Math.Pow(2, 15))
+                int intCurrent = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], 0, 0 }, 0);
+                if (intCurrent < Math.Pow(2, 15))
                 {
-                    current = 0.0625E-3 * intCurrent_ / cpgaFactor;
+                    current = 0.0625E-3 * intCurrent / cpgaFactor;
                 }
                 else
                 {
-                    current = (-(Math.Pow(2, 16)) + intCurrent_) * 62.5 * 1E-6 / cpgaFactor;
+                    current = (-(Math.Pow(2, 16)) + intCurrent) * 62.5 * 1E-6 / cpgaFactor;
                 }
                 switch (CurrentHardwareScale[activeUnit])
                 {
@@ -343,136 +343,136 @@ namespace telvoTro.Models
 
         public void GetCalibrationValues(Channel ch)
         {
-            CalibrationParameters c = ch.CalibrationParameters;
-            c.UIDN = GetUIDN();
+            CalibrationParameters calibParams = ch.CalibrationParameters;
+            calibParams.UIDN = GetUIDN();
             byte[] message;
 
             message = new byte[6] { 0x66, 0x3E, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(message);
             while (MsgHasBeenReceived == false)
                 System.Threading.Thread.Sleep(1);
-            c.qVmin = retMsg[3];
-            c.qVmax = retMsg[4];
-            c.qCmin = retMsg[5];
-            c.qCmax = retMsg[6];
+            calibParams.qVmin = retMsg[3];
+            calibParams.qVmax = retMsg[4];
+            calibParams.qCmin = retMsg[5];
+            calibParams.qCmax = retMsg[6];
 
             message = new byte[6] { 0x66, 0x34, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(message);
             while (MsgHasBeenReceived == false)
                 System.Threading.Thread.Sleep(1);
             int intVmin = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-            c.Vmin = CalcDblFromQint(intVmin, c.qVmin);
+            calibParams.Vmin = CalcDblFromQint(intVmin, calibParams.qVmin);
 
             message = new byte[6] { 0x66, 0x35, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(message);
             while (MsgHasBeenReceived == false)
                 System.Threading.Thread.Sleep(1);
             int intVmax = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-            c.Vmax = CalcDblFromQint(intVmax, c.qVmax);
+            calibParams.Vmax = CalcDblFromQint(intVmax, calibParams.qVmax);
 
             message = new byte[6] { 0x66, 0x36, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(message);
             while (MsgHasBeenReceived == false)
                 System.Threading.Thread.Sleep(1);
             int intCmin = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-            c.Cmin = CalcDblFromQint(intCmin, c.qCmin);
+            calibParams.Cmin = CalcDblFromQint(intCmin, calibParams.qCmin);
 
             message = new byte[6] { 0x66, 0x37, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(message);
             while (MsgHasBeenReceived == false)
                 System.Threading.Thread.Sleep(1);
             int intCmax = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-            c.Cmax = CalcDblFromQint(intCmax, c.qCmax);
+            calibParams.Cmax = CalcDblFromQint(intCmax, calibParams.qCmax);
 
             message = new byte[6] { 0x66, 0x3F, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(message);
             while (MsgHasBeenReceived == false)
                 System.Threading.Thread.Sleep(1);
-            c.qVslope[0] = (retMsg[3]);
-            c.qVslope[1] = (retMsg[4]);
-            c.qVslope[2] = (retMsg[5]);
-            c.qVslope[3] = (retMsg[6]);
+            calibParams.qVslope[0] = (retMsg[3]);
+            calibParams.qVslope[1] = (retMsg[4]);
+            calibParams.qVslope[2] = (retMsg[5]);
+            calibParams.qVslope[3] = (retMsg[6]);
 
             message = new byte[6] { 0x66, 0x50, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(message);
             while (MsgHasBeenReceived == false)
                 System.Threading.Thread.Sleep(1);
-            c.qV4slope[0] = (retMsg[3]);
-            c.qV4slope[1] = (retMsg[4]);
-            c.qV4slope[2] = (retMsg[5]);
-            c.qV4slope[3] = (retMsg[6]);
+            calibParams.qV4slope[0] = (retMsg[3]);
+            calibParams.qV4slope[1] = (retMsg[4]);
+            calibParams.qV4slope[2] = (retMsg[5]);
+            calibParams.qV4slope[3] = (retMsg[6]);
 
             message = new byte[6] { 0x66, 0x41, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(message);
             while (MsgHasBeenReceived == false)
                 System.Threading.Thread.Sleep(1);
-            c.qVinter[0] = (retMsg[3]);
-            c.qVinter[1] = (retMsg[4]);
-            c.qVinter[2] = (retMsg[5]);
-            c.qVinter[3] = (retMsg[6]);
+            calibParams.qVinter[0] = (retMsg[3]);
+            calibParams.qVinter[1] = (retMsg[4]);
+            calibParams.qVinter[2] = (retMsg[5]);
+            calibParams.qVinter[3] = (retMsg[6]);
 
             message = new byte[6] { 0x66, 0x51, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(message);
             while (MsgHasBeenReceived == false)
                 System.Threading.Thread.Sleep(1);
-            c.qV4inter[0] = (retMsg[3]);
-            c.qV4inter[1] = (retMsg[4]);
-            c.qV4inter[2] = (retMsg[5]);
-            c.qV4inter[3] = (retMsg[6]);
+            calibParams.qV4inter[0] = (retMsg[3]);
+            calibParams.qV4inter[1] = (retMsg[4]);
+            calibParams.qV4inter[2] = (retMsg[5]);
+            calibParams.qV4inter[3] = (retMsg[6]);
 
             message = new byte[6] { 0x66, 0x40, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(message);
             while (MsgHasBeenReceived == false)
                 System.Threading.Thread.Sleep(1);
-            c.qCslope[0] = (retMsg[3]);
-            c.qCslope[1] = (retMsg[4]);
-            c.qCslope[2] = (retMsg[5]);
-            c.qCslope[3] = (retMsg[6]);
+            calibParams.qCslope[0] = (retMsg[3]);
+            calibParams.qCslope[1] = (retMsg[4]);
+            calibParams.qCslope[2] = (retMsg[5]);
+            calibParams.qCslope[3] = (retMsg[6]);
 
             message = new byte[6] { 0x66, 0x42, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(message);
             while (MsgHasBeenReceived == false)
                 System.Threading.Thread.Sleep(1);
-            c.qCinter[0] = (retMsg[3]);
-            c.qCinter[1] = (retMsg[4]);
-            c.qCinter[2] = (retMsg[5]);
-            c.qCinter[3] = (retMsg[6]);
+            calibParams.qCinter[0] = (retMsg[3]);
+            calibParams.qCinter[1] = (retMsg[4]);
+            calibParams.qCinter[2] = (retMsg[5]);
+            calibParams.qCinter[3] = (retMsg[6]);
 
             message = new byte[6] { 0x66, 0x54, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(message);
             while (MsgHasBeenReceived == false)
                 System.Threading.Thread.Sleep(1);
-            c.qC10slope[0] = (retMsg[3]);
-            c.qC10slope[1] = (retMsg[4]);
-            c.qC10slope[2] = (retMsg[5]);
-            c.qC10slope[3] = (retMsg[6]);
+            calibParams.qC10slope[0] = (retMsg[3]);
+            calibParams.qC10slope[1] = (retMsg[4]);
+            calibParams.qC10slope[2] = (retMsg[5]);
+            calibParams.qC10slope[3] = (retMsg[6]);
 
             message = new byte[6] { 0x66, 0x55, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(message);
             while (MsgHasBeenReceived == false)
                 System.Threading.Thread.Sleep(1);
-            c.qC10inter[0] = (retMsg[3]);
-            c.qC10inter[1] = (retMsg[4]);
-            c.qC10inter[2] = (retMsg[5]);
-            c.qC10inter[3] = (retMsg[6]);
+            calibParams.qC10inter[0] = (retMsg[3]);
+            calibParams.qC10inter[1] = (retMsg[4]);
+            calibParams.qC10inter[2] = (retMsg[5]);
+            calibParams.qC10inter[3] = (retMsg[6]);
 
             message = new byte[6] { 0x66, 0x58, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(message);
             while (MsgHasBeenReceived == false)
                 System.Threading.Thread.Sleep(1);
-            c.qC100slope[0] = (retMsg[3]);
-            c.qC100slope[1] = (retMsg[4]);
-            c.qC100slope[2] = (retMsg[5]);
-            c.qC100slope[3] = (retMsg[6]);
+            calibParams.qC100slope[0] = (retMsg[3]);
+            calibParams.qC100slope[1] = (retMsg[4]);
+            calibParams.qC100slope[2] = (retMsg[5]);
+            calibParams.qC100slope[3] = (retMsg[6]);
 
             message = new byte[6] { 0x66, 0x59, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(message);
             while (MsgHasBeenReceived == false)
                 System.Threading.Thread.Sleep(1);
-            c.qC100inter[0] = (retMsg[3]);
-            c.qC100inter[1] = (retMsg[4]);
-            c.qC100inter[2] = (retMsg[5]);
-            c.qC100inter[3] = (retMsg[6]);
+            calibParams.qC100inter[0] = (retMsg[3]);
+            calibParams.qC100inter[1] = (retMsg[4]);
+            calibParams.qC100inter[2] = (retMsg[5]);
+            calibParams.qC100inter[3] = (retMsg[6]);
 
             for (int i = 0; i < 4; ++i)
             {
@@ -486,14 +486,14 @@ namespace telvoTro.Models
                 while (MsgHasBeenReceived == false)
                     System.Threading.Thread.Sleep(1);
                 int intVslope = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-                c.Vslope[i] = CalcDblFromQint(intVslope, c.qVslope[i]);
+                calibParams.Vslope[i] = CalcDblFromQint(intVslope, calibParams.qVslope[i]);
 
                 message = new byte[6] { 0x66, 0x4E, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(message);
                 while (MsgHasBeenReceived == false)
                     System.Threading.Thread.Sleep(1);
                 int intV4slope = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-                c.V4slope[i] = CalcDblFromQint(intV4slope, c.qV4slope[i]);
+                calibParams.V4slope[i] = CalcDblFromQint(intV4slope, calibParams.qV4slope[i]);
 
                 message = new byte[6] { 0x66, 0x39, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(message);
@@ -501,14 +501,14 @@ namespace telvoTro.Models
                     System.Threading.Thread.Sleep(1);
                 int intVinter = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
 
-                c.Vinter[i] = CalcDblFromQint(intVinter, c.qVinter[i]);
+                calibParams.Vinter[i] = CalcDblFromQint(intVinter, calibParams.qVinter[i]);
 
                 message = new byte[6] { 0x66, 0x4F, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(message);
                 while (MsgHasBeenReceived == false)
                     System.Threading.Thread.Sleep(1);
                 int intV4inter = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-                c.V4inter[i] = CalcDblFromQint(intV4inter, c.qV4inter[i]);
+                calibParams.V4inter[i] = CalcDblFromQint(intV4inter, calibParams.qV4inter[i]);
 
 
                 message = new byte[6] { 0x66, 0x44, 0x00, (byte)Math.Pow(2, i), 0x00, 0x34 };
@@ -522,42 +522,42 @@ namespace telvoTro.Models
                 while (MsgHasBeenReceived == false)
                     System.Threading.Thread.Sleep(1);
                 int intCslope = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-                c.Cslope[i] = CalcDblFromQint(intCslope, c.qCslope[i]);
+                calibParams.Cslope[i] = CalcDblFromQint(intCslope, calibParams.qCslope[i]);
 
                 message = new byte[6] { 0x66, 0x52, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(message);
                 while (MsgHasBeenReceived == false)
                     System.Threading.Thread.Sleep(1);
                 int intC10slope = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-                c.C10slope[i] = CalcDblFromQint(intC10slope, c.qC10slope[i]);
+                calibParams.C10slope[i] = CalcDblFromQint(intC10slope, calibParams.qC10slope[i]);
 
                 message = new byte[6] { 0x66, 0x56, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(message);
                 while (MsgHasBeenReceived == false)
                     System.Threading.Thread.Sleep(1);
                 int intC100slope = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-                c.C100slope[i] = CalcDblFromQint(intC100slope, c.qC100slope[i]);
+                calibParams.C100slope[i] = CalcDblFromQint(intC100slope, calibParams.qC100slope[i]);
 
                 message = new byte[6] { 0x66, 0x3B, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(message);
                 while (MsgHasBeenReceived == false)
                     System.Threading.Thread.Sleep(1);
                 int intCinter = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-                c.Cinter[i] = CalcDblFromQint(intCinter, c.qCinter[i]);
+                calibParams.Cinter[i] = CalcDblFromQint(intCinter, calibParams.qCinter[i]);
 
                 message = new byte[6] { 0x66, 0x53, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(message);
                 while (MsgHasBeenReceived == false)
                     System.Threading.Thread.Sleep(1);
                 int intC10inter = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-                c.C10inter[i] = CalcDblFromQint(intC10inter, c.qC10inter[i]);
+                calibParams.C10inter[i] = CalcDblFromQint(intC10inter, calibParams.qC10inter[i]);
 
                 message = new byte[6] { 0x66, 0x57, 0x00, 0x00, 0x00, 0x34 };
                 SendMsg(message);
                 while (MsgHasBeenReceived == false)
                     System.Threading.Thread.Sleep(1);
                 int intC100inter = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-                c.C100inter[i] = CalcDblFromQint(intC100inter, c.qC100inter[i]);
+                calibParams.C100inter[i] = CalcDblFromQint(intC100inter, calibParams.qC100inter[i]);
             }
 
             message = new byte[6] { 0x66, 0x43, 0x00, 0x01, 0x00, 0x34 };
@@ -573,43 +573,43 @@ namespace telvoTro.Models
             SendMsg(message);
             while (MsgHasBeenReceived == false)
                 System.Threading.Thread.Sleep(1);
-            c.qDACslope = (retMsg[3]);
-            c.qDAC4slope = (retMsg[5]);
+            calibParams.qDACslope = (retMsg[3]);
+            calibParams.qDAC4slope = (retMsg[5]);
 
             message = new byte[6] { 0x66, 0x5B, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(message);
             while (MsgHasBeenReceived == false)
                 System.Threading.Thread.Sleep(1);
-            c.qDACinter = (retMsg[3]);
-            c.qDAC4inter = (retMsg[5]);
+            calibParams.qDACinter = (retMsg[3]);
+            calibParams.qDAC4inter = (retMsg[5]);
 
             message = new byte[6] { 0x66, 0x47, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(message);
             while (MsgHasBeenReceived == false)
                 System.Threading.Thread.Sleep(1);
             int intDACslope = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-            c.DACslope = CalcDblFromQint(intDACslope, c.qDACslope);
+            calibParams.DACslope = CalcDblFromQint(intDACslope, calibParams.qDACslope);
 
             message = new byte[6] { 0x66, 0x48, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(message);
             while (MsgHasBeenReceived == false)
                 System.Threading.Thread.Sleep(1);
             int intDACinter = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-            c.DACinter = CalcDblFromQint(intDACinter, c.qDACinter);
+            calibParams.DACinter = CalcDblFromQint(intDACinter, calibParams.qDACinter);
 
             message = new byte[6] { 0x66, 0x4A, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(message);
             while (MsgHasBeenReceived == false)
                 System.Threading.Thread.Sleep(1);
             int intDAC4slope = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-            c.DAC4slope = CalcDblFromQint(intDAC4slope, c.qDAC4slope);
+            calibParams.DAC4slope = CalcDblFromQint(intDAC4slope, calibParams.qDAC4slope);
 
             message = new byte[6] { 0x66, 0x4B, 0x00, 0x00, 0x00, 0x34 };
             SendMsg(message);
             while (MsgHasBeenReceived == false)
                 System.Threading.Thread.Sleep(1);
             int intDAC4inter = BitConverter.ToInt32(new byte[] { retMsg[6], retMsg[5], retMsg[4], retMsg[3] }, 0);
-            c.DAC4inter = CalcDblFromQint(intDAC4inter, c.qDAC4inter);
+            calibParams.DAC4inter = CalcDblFromQint(intDAC4inter, calibParams.qDAC4inter);
         }
         public void SetIVparametersForChannelOnScreen(int cellIndex, double PCE, double Voc, double Isc, double FF)
         {

@@ -709,13 +709,13 @@ namespace telvoTro.Utilities
                     {
                         if (fileStr.Contains("datalogger"))
                         {
-                            DataLoggerVM D = ReadDataLoggerFile(fileStr);
+                            DataLoggerVM dlFromFile = ReadDataLoggerFile(fileStr);
                             foreach (DataLoggerVM d in Declarations.DataLoggers)
                             {
-                                if (d.SMU == D.SMU)
+                                if (d.SMU == dlFromFile.SMU)
                                 {
                                     //set the datalogger parameters
-                                    TransferDataLoggerSettings(D, d);
+                                    TransferDataLoggerSettings(dlFromFile, d);
                                     break;
                                 }
                             }
