@@ -61,7 +61,7 @@ namespace telvoTro.Globals
                         smu4.SetDateAndTimeForScreen();
                         bool[] actives = new bool[] { true, true, true, true };
                         smu4.SetActiveChannelsOnScreen(actives);
-                        for (int ii = 0; ii < 4; ii++)
+                        for (int ii = 0; ii < smu4.NumChannels; ii++)
                         {
                             smu4.SetIVparametersForChannelOnScreen(ii, 0, 0, 0, 0);
                         }
@@ -69,7 +69,7 @@ namespace telvoTro.Globals
                         System.Threading.Thread.Sleep(100);
                         smu4.UIDN0 = smu4.GetUIDN();
                         Declarations.SMUs.Add(smu4);
-                        for (int k = 0; k < 4; k++)
+                        for (int k = 0; k < smu4.NumChannels; k++)
                         {
                             AddChannel(i, k);
                             Declarations.Channels[Declarations.Channels.Count - 1].TwoFourWireVis = Visibility.Visible;
@@ -101,7 +101,7 @@ namespace telvoTro.Globals
                         smu8.SetDateAndTimeForScreen();
                         bool[] actives = new bool[] { true, true, true, true, true, true, true, true };
                         smu8.SetActiveChannelsOnScreen(actives);
-                        for (int ii = 0; ii < 8; ii++)
+                        for (int ii = 0; ii < smu8.NumChannels; ii++)
                         {
                             smu8.SetIVparametersForChannelOnScreen(ii, 0, 0, 0, 0);
                         }
@@ -109,7 +109,7 @@ namespace telvoTro.Globals
                         System.Threading.Thread.Sleep(100);
                         smu8.UIDN0 = smu8.GetUIDN();
                         Declarations.SMUs.Add(smu8);
-                        for (int j = 0; j < 8; j++)
+                        for (int j = 0; j < smu8.NumChannels; j++)
                         {
                             AddChannel(i, j);
                             Declarations.Channels[Declarations.Channels.Count - 1].SMU = smu8;
@@ -137,7 +137,7 @@ namespace telvoTro.Globals
                 smu4.SMUcolor = Declarations.SMUcolors[0];
                 smu4.UIDN0 = 1234567;
                 Declarations.SMUs.Add(smu4);
-                for (int k = 0; k < 4; k++)
+                for (int k = 0; k < smu4.NumChannels; k++)
                 {
                     AddChannel(0, k);
                     Declarations.Channels[Declarations.Channels.Count - 1].TwoFourWireVis = Visibility.Visible;
@@ -158,7 +158,7 @@ namespace telvoTro.Globals
                 smu8.SMUcolor = Declarations.SMUcolors[1];
                 smu8.UIDN0 = 2345678;
                 Declarations.SMUs.Add(smu8);
-                for (int k = 0; k < 8; k++)
+                for (int k = 0; k < smu8.NumChannels; k++)
                 {
                     AddChannel(Declarations.SMUs.IndexOf(smu8), k);
                     Declarations.Channels[Declarations.Channels.Count - 1].SMU = smu8;

@@ -108,7 +108,7 @@ namespace telvoTro.Models
                     {
                         sum += msg[i];
                     }
-                    sum = 0x1000 * 0x10 - sum;
+                    sum = 0x10000 - sum;
                     byte[] b = BitConverter.GetBytes(sum);
                     msg[msg.Length - 2] = b[0];
                     if (!serialPort.IsOpen)
