@@ -17,9 +17,9 @@ namespace telvoTro
         {
             IOservice.SaveAllSettingsToRestartFolder();
 
-            for (int i0 = 0; i0 < Declarations.SMUs.Count; i0++)
+            for (int i = 0; i < Declarations.SMUs.Count; i++)
             {
-                Declarations.SMUs[i0].SetActiveUnit(0);
+                Declarations.SMUs[i].SetActiveUnit(0);
             }
         }
 

@@ -83,15 +83,13 @@ namespace telvoTro.GraphUtil
                     case GraphType.JvsV:
                         for (int i = 0; i < iv.DataPoints.Count; i++)
                         {
-                            Point P = new Point(iv.DataPoints[i].X, iv.DataPoints[i].Y / area);
-                            Points.Add(P);
+                            Points.Add(new Point(iv.DataPoints[i].X, iv.DataPoints[i].Y / area));
                         }
                         break;
                     case GraphType.PvsV:
                         for (int i = 0; i < iv.DataPoints.Count; i++)
                         {
-                            Point P = new Point(iv.DataPoints[i].X, -iv.DataPoints[i].X * iv.DataPoints[i].Y);
-                            Points.Add(P);
+                            Points.Add(new Point(iv.DataPoints[i].X, -iv.DataPoints[i].X * iv.DataPoints[i].Y));
                         }
                         break;
                     case GraphType.logIvsV:
@@ -99,8 +97,7 @@ namespace telvoTro.GraphUtil
                         {
                             if (iv.DataPoints[i].Y != 0)
                             {
-                                Point P = new Point(iv.DataPoints[i].X, Math.Log10(Math.Abs(iv.DataPoints[i].Y)));
-                                Points.Add(P);
+                                Points.Add(new Point(iv.DataPoints[i].X, Math.Log10(Math.Abs(iv.DataPoints[i].Y))));
                             }
                         }
                         break;
@@ -121,13 +118,13 @@ namespace telvoTro.GraphUtil
             {
                 if (ivDataList.Count > 0)
                 {
-                    DateTime AppStarted = ivDataList[0].DateOfMeasurement; //first channel measurement should be the first measurement, so this will be the almost a reference start time
+                    DateTime startTime = ivDataList[0].DateOfMeasurement; //first channel measurement should be the first measurement, so this will be the almost a reference start time
                     switch (graphType)
                     {
                         case GraphType.PCEvsTime:
                             for (int i = 0; i < ivDataList.Count; i++)
                             {
-                                double x = (ivDataList[i].DateOfMeasurement - AppStarted).TotalSeconds / 60;
+                                double x = (ivDataList[i].DateOfMeasurement - startTime).TotalSeconds / 60;
                                 double y = ivDataList[i].PCE;
                                 Points.Add(new Point(x, y));
                             }
@@ -135,7 +132,7 @@ namespace telvoTro.GraphUtil
                         case GraphType.VocVsTime:
                             for (int i = 0; i < ivDataList.Count; i++)
                             {
-                                double x = (ivDataList[i].DateOfMeasurement - AppStarted).TotalSeconds / 60;
+                                double x = (ivDataList[i].DateOfMeasurement - startTime).TotalSeconds / 60;
                                 double y = ivDataList[i].Voc;
                                 Points.Add(new Point(x, y));
                             }
@@ -143,7 +140,7 @@ namespace telvoTro.GraphUtil
                         case GraphType.IscVsTime:
                             for (int i = 0; i < ivDataList.Count; i++)
                             {
-                                double x = (ivDataList[i].DateOfMeasurement - AppStarted).TotalSeconds / 60;
+                                double x = (ivDataList[i].DateOfMeasurement - startTime).TotalSeconds / 60;
                                 double y = ivDataList[i].Isc;
                                 Points.Add(new Point(x, y));
                             }
@@ -151,7 +148,7 @@ namespace telvoTro.GraphUtil
                         case GraphType.JscVsTime:
                             for (int i = 0; i < ivDataList.Count; i++)
                             {
-                                double x = (ivDataList[i].DateOfMeasurement - AppStarted).TotalSeconds / 60;
+                                double x = (ivDataList[i].DateOfMeasurement - startTime).TotalSeconds / 60;
                                 double y = ivDataList[i].Jsc;
                                 Points.Add(new Point(x, y));
                             }
@@ -159,7 +156,7 @@ namespace telvoTro.GraphUtil
                         case GraphType.FFvsTime:
                             for (int i = 0; i < ivDataList.Count; i++)
                             {
-                                double x = (ivDataList[i].DateOfMeasurement - AppStarted).TotalSeconds / 60;
+                                double x = (ivDataList[i].DateOfMeasurement - startTime).TotalSeconds / 60;
                                 double y = ivDataList[i].FF;
                                 Points.Add(new Point(x, y));
                             }
@@ -167,7 +164,7 @@ namespace telvoTro.GraphUtil
                         case GraphType.MPPVvsTime:
                             for (int i = 0; i < ivDataList.Count; i++)
                             {
-                                double x = (ivDataList[i].DateOfMeasurement - AppStarted).TotalSeconds / 60;
+                                double x = (ivDataList[i].DateOfMeasurement - startTime).TotalSeconds / 60;
                                 double y = ivDataList[i].MPPV;
                                 Points.Add(new Point(x, y));
                             }
@@ -175,7 +172,7 @@ namespace telvoTro.GraphUtil
                         case GraphType.MPPIvsTime:
                             for (int i = 0; i < ivDataList.Count; i++)
                             {
-                                double x = (ivDataList[i].DateOfMeasurement - AppStarted).TotalSeconds / 60;
+                                double x = (ivDataList[i].DateOfMeasurement - startTime).TotalSeconds / 60;
                                 double y = ivDataList[i].MPPI;
                                 Points.Add(new Point(x, y));
                             }

@@ -55,7 +55,7 @@ namespace telvoTro.GraphUtil
             for(double i = xmin; i <= xmax; i += 100)
             {
                 double X = CanvasWidth * (i - wl1) / (wl2 - wl1);
-                Line VNA_Xaxistick = new Line
+                Line Xaxistick = new Line
                 {
                     Stroke = Brushes.Black,
                     StrokeThickness = 1.0,
@@ -64,7 +64,7 @@ namespace telvoTro.GraphUtil
                     Y1 = 0,
                     Y2 = 5
                 };
-                cnvs.Children.Add(VNA_Xaxistick);
+                cnvs.Children.Add(Xaxistick);
 
                 TextBlock ttl = new TextBlock()
                 {

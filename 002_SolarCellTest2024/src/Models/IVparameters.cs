@@ -101,7 +101,7 @@ namespace telvoTro.Models
             get { return directionindex; }
             set { SetProperty(ref directionindex, value); ParameterHasChanged?.Invoke(this, EventArgs.Empty); }
         }
-        public bool SetToVoltageToZeroAfterIV
+        public bool SetVoltageToZeroAfterIV
         {
             get { return setVtoZeroAfterIV; }
             set { SetProperty(ref setVtoZeroAfterIV, value); ParameterHasChanged?.Invoke(this, EventArgs.Empty); }

@@ -230,10 +230,6 @@ namespace telvoTro.Utilities
                 Channel ch = (Channel)measObj.owner;
                 if (!SetupChannelSMUforIV(ch, ch.ivParameters, SMUmode.VFIX))
                     return;
-                IVdata ivData = new()
-                {
-                    DateOfMeasurement = DateTime.Now,
-                };
                 ch.tempIVdata = new();
 
                 if (ch.ivParameters.DirectionIndex == 0)
@@ -826,8 +822,7 @@ namespace telvoTro.Utilities
             }
             if (dvm.SMU.GetType() == typeof(SMU4CH))
             {
-                double temp = dvm.SMU.GetDataloggerCaseTemp();
-                dvm.CaseTemp = temp;
+                dvm.CaseTemp = dvm.SMU.GetDataloggerCaseTemp();
             }
 
             //Log
@@ -973,8 +968,7 @@ namespace telvoTro.Utilities
                             lps.DataLoggerPower = smu.GetDataLoggerV1() * dc.A1V + dc.B1V;
                             break;
                         case 3:
-                            double mA = smu.GetDataLoggermA();
-                            lps.DataLoggerPower = mA * dc.A20mA + dc.B20mA;
+                            lps.DataLoggerPower = smu.GetDataLoggermA() * dc.A20mA + dc.B20mA;
                             dc.LastmA = lps.DataLoggerPower;
                             break;
                     }

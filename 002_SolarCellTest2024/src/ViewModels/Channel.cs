@@ -458,8 +458,6 @@ namespace telvoTro.ViewModels
             }
             if (IVdataList.Count > 0)
             {
-                var lastIVdata = IVdataList[IVdataList.Count - 1];
-
                 IVlistHaveBeenUpdated.Invoke(this, EventArgs.Empty);
             }
         }

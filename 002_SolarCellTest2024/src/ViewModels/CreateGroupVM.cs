@@ -60,7 +60,7 @@ namespace telvoTro.ViewModels
         }
         public List<Channel> GetSelectedChannels()
         {
-            List<Channel> selectedChannes = new List<Channel>();
+            List<Channel> selectedChannels = new List<Channel>();
             for(int i=0; i< pnl.Children.Count; i++)
             {
                 if (pnl.Children[i].GetType() == typeof(GroupBox))
@@ -72,12 +72,12 @@ namespace telvoTro.ViewModels
                         CheckBox cb = (CheckBox)wp.Children[j];
                         if (cb.IsChecked == true)
                         {
-                            selectedChannes.Add((Channel)cb.Tag);
+                            selectedChannels.Add((Channel)cb.Tag);
                         }
                     }
                 }
             }
-            return selectedChannes;
+            return selectedChannels;
         }
         private void check(object sender, EventArgs e)
         {

@@ -142,7 +142,7 @@ namespace telvoTro.ViewModels
             set
             {
                 SetProperty(ref output24VisActive, value);
-                isAnyOutputSetActive();
+                UpdateOutputs();
             }
         }
         public bool Output12VisActive
@@ -151,7 +151,7 @@ namespace telvoTro.ViewModels
             set
             {
                 SetProperty(ref output12VisActive, value);
-                isAnyOutputSetActive();
+                UpdateOutputs();
             }
         }
         public bool Output5VisActive
@@ -160,7 +160,7 @@ namespace telvoTro.ViewModels
             set
             {
                 SetProperty(ref output5VisActive, value);
-                isAnyOutputSetActive();
+                UpdateOutputs();
             }
         }
 
@@ -208,7 +208,7 @@ namespace telvoTro.ViewModels
             else CanMeasure = false;
         }
 
-        private void isAnyOutputSetActive()
+        private void UpdateOutputs()
         {
             Declarations.MeasurementQueue.EnqueueMeasurement(new MeasurementObject() { owner=this, measureMethod=new MeasurementObject.MeasureMethod(MeasureMethods.SetDataloggerOutput) });
 
@@ -261,8 +261,7 @@ namespace telvoTro.ViewModels
                     {
                         System.IO.File.Delete(LogFile);
                         StreamWriter sw = new StreamWriter(LogFile);
-                        string str = "Date/Time\tPT100\tV10\tV5\tV1\tmA";
-                        sw.WriteLine(str);
+                        sw.WriteLine("Date/Time\tPT100\tV10\tV5\tV1\tmA");
                         sw.Close();
                         sw.Dispose();
                     }
@@ -270,8 +269,7 @@ namespace telvoTro.ViewModels
                 else
                 {
                     StreamWriter sw = new StreamWriter(LogFile);
-                    string str = "Date/Time\tPT100\tV10\tV5\tV1\tmA";
-                    sw.WriteLine(str);
+                    sw.WriteLine("Date/Time\tPT100\tV10\tV5\tV1\tmA");
                     sw.Close();
                     sw.Dispose();
                 }

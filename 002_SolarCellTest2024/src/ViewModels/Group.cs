@@ -200,7 +200,7 @@ namespace telvoTro.ViewModels
 
                 if (ch.IVdataList.Count > 0)
                 {
-                    IVdata latestPoint = ch.IVdataList[ch.IVdataList.Count - 1];
+                    IVdata latestIVdata = ch.IVdataList[ch.IVdataList.Count - 1];
 
                     if(selectedMeasurementIndex>0)
                     {
@@ -210,9 +210,9 @@ namespace telvoTro.ViewModels
 
                     IVparm p = new IVparm();
                     p.SetParam(ch.NameWithSMU,
-                        latestPoint.PCE, latestPoint.Voc, latestPoint.Isc, latestPoint.Jsc, latestPoint.FF, latestPoint.MPPV, latestPoint.MPPI,
-                        latestPoint.Rs, latestPoint.Rsh,
-                        latestPoint.DateOfMeasurement,
+                        latestIVdata.PCE, latestIVdata.Voc, latestIVdata.Isc, latestIVdata.Jsc, latestIVdata.FF, latestIVdata.MPPV, latestIVdata.MPPI,
+                        latestIVdata.Rs, latestIVdata.Rsh,
+                        latestIVdata.DateOfMeasurement,
                         i
                         );
                     p.StrColor = Declarations.ChannelColors[i];

@@ -146,11 +146,10 @@ namespace telvoTro.ViewModels
         public MeasurementObject measObj = new MeasurementObject() { measureMethod = new MeasurementObject.MeasureMethod(MeasureMethods.MeasureLampPower), Interval_min = 1, IsRecurrent = true };
         private void measureLampPower()
         {
-            MeasurementObject measObj = new MeasurementObject();
+            measObj = new MeasurementObject();
             measObj.measureMethod = new MeasurementObject.MeasureMethod(MeasureMethods.MeasureLampPower);
             measObj.Interval_min = Interval;
             measObj.IsRecurrent = false;
-            this.measObj = measObj;
             Declarations.MeasurementQueue.EnqueueMeasurement(measObj);
         }
         public void SetCalCellChannels()

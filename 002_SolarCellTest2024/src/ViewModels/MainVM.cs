@@ -257,9 +257,9 @@ namespace telvoTro.ViewModels
             {
                 if (Declarations.Channels[i].IVdataList.Count > 0)
                 {
-                    IVdata IVdata = Declarations.Channels[i].IVdataList[Declarations.Channels[i].IVdataList.Count - 1];
+                    IVdata ivData = Declarations.Channels[i].IVdataList[Declarations.Channels[i].IVdataList.Count - 1];
                     IVparm ivParm = new IVparm();
-                    ivParm.SetParam(Declarations.Channels[i].NameWithSMU, IVdata.PCE, IVdata.Voc, IVdata.Isc, IVdata.Jsc, IVdata.FF, IVdata.MPPV, IVdata.MPPI, IVdata.Rs, IVdata.Rsh, IVdata.DateOfMeasurement, i);
+                    ivParm.SetParam(Declarations.Channels[i].NameWithSMU, ivData.PCE, ivData.Voc, ivData.Isc, ivData.Jsc, ivData.FF, ivData.MPPV, ivData.MPPI, ivData.Rs, ivData.Rsh, ivData.DateOfMeasurement, i);
                     latestIVparams.Add(ivParm);
                 }
                 else
