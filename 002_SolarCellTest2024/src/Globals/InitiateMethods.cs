@@ -71,7 +71,7 @@ namespace telvoTro.Globals
                         Declarations.SMUs.Add(smu4);
                         for (int k = 0; k < smu4.NumChannels; k++)
                         {
-                            AddChannel(i, k);
+                            AddChannel(Declarations.SMUs.Count - 1, k);
                             Declarations.Channels[Declarations.Channels.Count - 1].TwoFourWireVis = Visibility.Visible;
                             Declarations.Channels[Declarations.Channels.Count - 1].SMU = smu4;
                             smu4.SetActiveUnit(k);
@@ -111,7 +111,7 @@ namespace telvoTro.Globals
                         Declarations.SMUs.Add(smu8);
                         for (int j = 0; j < smu8.NumChannels; j++)
                         {
-                            AddChannel(i, j);
+                            AddChannel(Declarations.SMUs.Count - 1, j);
                             Declarations.Channels[Declarations.Channels.Count - 1].SMU = smu8;
                             smu8.SetActiveUnit(j);
                             vm.Info = "Getting calibration values for channel " + (j + 1).ToString();

@@ -49,7 +49,7 @@ namespace telvoTro.GraphUtil
 
             cnvs.Children.Clear();
 
-            double xmin = (int)(wl1 / 100.0) * 100;
+            double xmin = System.Math.Ceiling(wl1 / 100.0) * 100;
             double xmax = (int)(wl2 / 100.0) * 100;
             
             for(double i = xmin; i <= xmax; i += 100)

@@ -112,7 +112,7 @@ namespace telvoTro.Models
                 if (ivData.DataPoints.Count - indxIsc > 3)
                 {
                     var pts = new List<Point>();
-                    for (int i = indxIsc; i < indxIsc + 2; i++)
+                    for (int i = indxIsc; i < indxIsc + 3; i++)
                     {
                         pts.Add(ivData.DataPoints[i]);
                     }

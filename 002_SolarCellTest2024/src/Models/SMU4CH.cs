@@ -616,7 +616,10 @@ namespace telvoTro.Models
             if (!Declarations.IsDemoMode)
             {
                 if (activeUnit != 8)
+                {
                     MessageBox.Show("wrong unit");
+                    return;
+                }
                 byte[] cellIndexbytes = BitConverter.GetBytes(0x68 + cellIndex);
                 ushort cPCE = (ushort)Math.Floor(PCE / 100 * 65536);
                 byte[] PCEbytes = BitConverter.GetBytes(cPCE);

@@ -94,7 +94,7 @@ namespace telvoTro.Models
         {
             if (!Globals.Declarations.IsDemoMode)
             {
-                if (activeUnit != 8) MessageBox.Show("wrong unit");
+                if (activeUnit != 8) { MessageBox.Show("wrong unit"); return; }
 
                 int boardDate = DateTime.Now.Day + 32 * DateTime.Now.Month + 512 * (DateTime.Now.Year - 2000);
                 byte[] time = BitConverter.GetBytes(boardDate);
@@ -113,7 +113,7 @@ namespace telvoTro.Models
             // boolArray[0] = CH1, boolArray[1] = CH2, ...
             if (!Globals.Declarations.IsDemoMode)
             {
-                if (activeUnit != 8) MessageBox.Show("wrong unit");
+                if (activeUnit != 8) { MessageBox.Show("wrong unit"); return; }
 
                 byte stateByte = 0;
                 for (int i = 0; i < channelStatus.Length; i++)
@@ -132,7 +132,7 @@ namespace telvoTro.Models
         {
             if (!Globals.Declarations.IsDemoMode)
             {
-                if (activeUnit != 8) MessageBox.Show("wrong unit");
+                if (activeUnit != 8) { MessageBox.Show("wrong unit"); return; }
 
                 byte[] reg = BitConverter.GetBytes(0x68 + cellIndex);
                 ushort PCESend = (ushort)(Math.Floor(PCE / 100 * 65536));
@@ -499,11 +499,14 @@ namespace telvoTro.Models
                 }
 
                 // and confirm new unitIndex and iDN
-                activeUnit = unitIndex;
                 byte[] unit = { retMsg[4], retMsg[3], 0x00, 0x00 };
                 int iDN = BitConverter.ToInt32(unit, 0);
 
-                if (iDN == unitIndex) return true;
+                if (iDN == unitIndex)
+                {
+                    activeUnit = unitIndex;
+                    return true;
+                }
                 else
                 {
                     MessageBox.Show("Error in changing active unit");

@@ -56,9 +56,10 @@ namespace telvoTro.Models
             List<instrumentInfo> instrumentsAvailable= new List<instrumentInfo>();
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_SerialPort");
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_SerialPort");
+                using ManagementObjectCollection ports = searcher.Get();
 
-                foreach (ManagementObject queryObj in searcher.Get())
+                foreach (ManagementObject queryObj in ports)
                 {
                     if (queryObj.Properties["Description"].Value.ToString().Contains("Silicon Labs CP210"))
                     {
@@ -79,6 +80,9 @@ namespace telvoTro.Models
 
         public void SetSerialPort(string portName)
         {
+            serialPort.DataReceived -= MsgReceived;
+            serialPort.ErrorReceived -= SerialPort_ErrorReceived;
+            serialPort.Close();
             serialPort = new()
             {
                 BaudRate = 9600,
@@ -145,7 +149,7 @@ namespace telvoTro.Models
                 {
                     if (InBuffer[1] == 0x01)
                     {
-                        retMsg = InBuffer;
+                        retMsg = (byte[])InBuffer.Clone();
                         MsgHasBeenReceived = true;
                         string str = "";
                         for (int i = 0; i < retMsg.Length; i++)

@@ -22,7 +22,7 @@ namespace telvoTro.Utilities
         /// </summary>
         public static void ReadAMspectraFile()
         {
-            StreamReader sreader = new StreamReader("AM1_5 spec.txt");
+            using StreamReader sreader = new StreamReader("AM1_5 spec.txt");
             while (!sreader.EndOfStream)
             {
                 string line =sreader.ReadLine();
@@ -49,12 +49,9 @@ namespace telvoTro.Utilities
                         Directory.CreateDirectory(file.Directory.FullName);
                         File.Create(filename).Close();
                     }
-                    else
-                    {
-                        StreamWriter sw = new StreamWriter(filename, true);
-                        sw.WriteLine(DateTime.Now.ToString()+"\t"+msg);
-                        sw.Close();
-                    }
+                    StreamWriter sw = new StreamWriter(filename, true);
+                    sw.WriteLine(DateTime.Now.ToString()+"\t"+msg);
+                    sw.Close();
                 }
             }
             catch
@@ -94,8 +91,7 @@ namespace telvoTro.Utilities
             //write data to the text file
             try
             {
-                StreamWriter wr;
-                wr = new StreamWriter(fileName,false);
+                using StreamWriter wr = new StreamWriter(fileName,false);
                 //Write file information
                 wr.WriteLine("Created Date: "+DateTime.Now.ToString());
                 wr.WriteLine("Channel: " +ch.FullName);
@@ -189,7 +185,7 @@ namespace telvoTro.Utilities
                     //check if file exists
                     if (!File.Exists(fileName))
                     {
-                        StreamWriter wr = new StreamWriter(fileName);
+                        using StreamWriter wr = new StreamWriter(fileName);
                         //write summary header
                         wr.WriteLine("Time Elapsed (min)" + "\t" + "PCE (%)" + "\t" + "Voc (V)" + "\t" + "Isc (A)" + "\t" + "FF(%)" + "\t" + "MPP Voltage (V)" + "\t" + "MPP Current (mA)" + "\t" + "Forward/Reverse" + "\t" + "LampPower(W/M^2)" + "\t" + "Temperature (C)" + "\t"+"Humidity (%)");
                         wr.WriteLine(diff.ToString("f4") + "\t" + iv.PCE.ToString("f3") + "\t" + iv.Voc.ToString("f3") + "\t" + iv.Isc.ToString("f3") + "\t" + iv.FF.ToString("f3") + "\t" + iv.MPPV.ToString("f3") + "\t" + iv.MPPI.ToString("f3") + "\t" +forwardBackward + "\t"+ Declarations.LampPowerSettings.MeasuredLampPower.ToString("f0")+ "\t"+ch.SMU.tempHumSensor.StrTemperature +"\t"+ch.SMU.tempHumSensor.StrHumidity);
@@ -198,7 +194,7 @@ namespace telvoTro.Utilities
                     }
                     else
                     {
-                        StreamWriter wr = new StreamWriter(fileName, true);
+                        using StreamWriter wr = new StreamWriter(fileName, true);
                         //write summary 
                         wr.WriteLine(diff.ToString("f4") + "\t" + iv.PCE.ToString("f3") + "\t" + iv.Voc.ToString("f3") + "\t" + iv.Isc.ToString("f3") + "\t" + iv.FF.ToString("f3") + "\t" + iv.MPPV.ToString("f3") + "\t" + iv.MPPI.ToString("f3") + "\t" + forwardBackward + "\t" + Declarations.LampPowerSettings.MeasuredLampPower.ToString("f0")+"\t" + ch.SMU.tempHumSensor.StrTemperature + "\t" + ch.SMU.tempHumSensor.StrHumidity);
                         wr.Close();
@@ -529,7 +525,7 @@ namespace telvoTro.Utilities
         private static Channel ReadChannelSettingsFromFile(string fileName)
         {
             Channel ch = new Channel();
-            StreamReader sr = new StreamReader(fileName);
+            using StreamReader sr = new StreamReader(fileName);
             try
             {
                 ch.FullName = sr.ReadLine();
@@ -570,7 +566,7 @@ namespace telvoTro.Utilities
         private static Group ReadGroupSettingsFromFile(string fileName)
         {
             Group gp = new Group();
-            StreamReader sr = new StreamReader(fileName);
+            using StreamReader sr = new StreamReader(fileName);
             try
             {
                 gp.ShortName = sr.ReadLine();

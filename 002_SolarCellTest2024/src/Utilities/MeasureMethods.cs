@@ -40,8 +40,8 @@ namespace telvoTro.Utilities
                     smu.GetHardwareScales();
                     ch.ivParameters.HWhasChanged = false;
                 }
-                int vpga = GetBestVpgaIndex(smu.VoltHardwareScale[ch.ChannelIndexInSMU], ivParameters.Vmin, ivParameters.Vmax);
-                smu.SetVPGA(ivParameters.vpgaIndex);
+                ch.ivParameters.vpgaIndex = GetBestVpgaIndex(smu.VoltHardwareScale[ch.ChannelIndexInSMU], ivParameters.Vmin, ivParameters.Vmax);
+                smu.SetVPGA(ch.ivParameters.vpgaIndex);
                 smu.SetCPGA(ivParameters.cpgaIndex);
                 Thread.Sleep(200);
                 double volt = ch.SMU.GetVoltageAndCurrent(ch).X;
@@ -124,7 +124,7 @@ namespace telvoTro.Utilities
                     double maxvolt = Math.Max(Math.Abs(g.ivParameters.Vmin), Math.Abs(g.ivParameters.Vmax));
                     if (Range > 0)
                     {
-                        double mu = maxvolt / (Math.Max(g.ivParameters.Vmin, g.ivParameters.Vmax));
+                        double mu = Range / (2.0 * maxvolt);
                         if (mu <= 1.0)
                         { g.ivParameters.vpgaIndex = 0; }
                         else if (mu <= 2.0)
@@ -139,6 +139,7 @@ namespace telvoTro.Utilities
                         g.ivParameters.vpgaIndex = 0;
                     }
 
+                    ch.ivParameters.vpgaIndex = g.ivParameters.vpgaIndex;
                     smu.SetVPGA(g.ivParameters.vpgaIndex);
                     smu.SetCPGA(g.ivParameters.cpgaIndex);
                     smu.SetOutputOFF();
@@ -161,7 +162,7 @@ namespace telvoTro.Utilities
             double maxvolt = Math.Max(Math.Abs(Vmin), Math.Abs(Vmax));
             if (maxvolt > 0)
             {
-                double mu = Range / (2.0 * Math.Max(Vmin, Vmax));
+                double mu = Range / (2.0 * maxvolt);
                 if (mu <= 2.0)
                 { vpga = 0; }
                 else if (mu <= 4.0)

@@ -13,7 +13,8 @@ namespace telvoTro.Utilities
 {
     public class MeasurementQueueService
     {
-        public int Interval_ms { get; set; } = 1000; //Default value 
+        private int interval_ms = 1000; //Default value 
+        public int Interval_ms { get { return interval_ms; } set { interval_ms = value; QueTimer.Interval = new TimeSpan(0, 0, 0, 0, value); } }
         public bool IsMeasuring { get; set; } = false;
         public Queue<MeasurementObject> MeasurementQueue = new Queue<MeasurementObject>();
         public DispatcherTimer QueTimer = new DispatcherTimer();
@@ -65,6 +66,7 @@ namespace telvoTro.Utilities
                     if (m.CancellationSource.IsCancellationRequested)
                     {
                         RecurrentMeasurements.Remove(m);
+                        i--;
                     }
                     else
                     {

@@ -456,7 +456,7 @@ namespace telvoTro.ViewModels
                     IVparamList.Add(ivParam);
                 }
             }
-            if (IVdataList.Count > 0)
+            if (IVdataList.Count > 0 && selectedMeasurementIndex == 0)
             {
                 IVlistHaveBeenUpdated.Invoke(this, EventArgs.Empty);
             }

@@ -182,7 +182,7 @@ namespace telvoTro.ViewModels
             if (Declarations.Groups.Count > 0)
             {
                 AllParameterVis = Visibility.Visible;
-                selectedRibbonTabIndex = 1;
+                SelectedRibbonTabIndex = 1;
                 MeasurementOwnerSelection.SelectedGroup = Declarations.Groups[0];
                 MeasurementOwnerSelection.SelectMeasurementOwner(MeasurementOwnerSelection.SelectedGroup);
                 InitiateMethods.FillGroupSelectionPanel(wPnlGroupSelection);

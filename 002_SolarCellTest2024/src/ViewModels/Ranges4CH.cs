@@ -27,7 +27,7 @@ namespace telvoTro.ViewModels
 
         public Ranges4CH()
         {
-            CurrentRanges = currRange2;
+            CalcPossibleCurrentRanges();
         }
 
         public int SelectedCpgaIndex
