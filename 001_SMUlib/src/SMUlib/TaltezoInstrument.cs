@@ -40,14 +40,23 @@ namespace SMUlib
 
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_SerialPort");
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_SerialPort");
+                using ManagementObjectCollection ports = searcher.Get();
 
-                foreach (ManagementObject queryObj in searcher.Get())
+                foreach (ManagementObject queryObj in ports)
                 {
                     if (queryObj.Properties["Description"].Value.ToString().Contains("Silicon Labs CP210"))
                     {
                         serialPort.PortName = queryObj.Properties["DeviceID"].Value.ToString();
-                        int idn = GetIDN();
+                        int idn = 0;
+                        try
+                        {
+                            idn = GetIDN();
+                        }
+                        catch (Exception ee)
+                        {
+                            MessageBox.Show(ee.Message + "\n" + ee.StackTrace);
+                        }
                         serialPort.Close();
                         ret.Add(new instrumentInfo(idn, serialPort.PortName));
                     }
@@ -65,6 +74,8 @@ namespace SMUlib
 
         public void SetSerialPort(string portName)
         {
+            serialPort.DataReceived -= MsgReceived;
+            serialPort.Close();
             serialPort = new SerialPort()
             {
                 BaudRate = 9600,
@@ -134,7 +145,7 @@ namespace SMUlib
                 {
                     if (InBuffer[1] == 0x01)
                     {
-                        retMsg = InBuffer;
+                        retMsg = (byte[])InBuffer.Clone();
                         MsgHasBeenReceived = true;
                     }
                     else if (InBuffer[1] == 0xFE)
